@@ -1,0 +1,7 @@
+/// <summary>
+/// IUpgradable.
+/// </summary>
+public interface IUpgradableStoreItem
+{
+    int GetUpgradeLevel(PlayerProfile profile);
+}

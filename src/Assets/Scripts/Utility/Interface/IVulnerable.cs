@@ -1,0 +1,7 @@
+/// <summary>
+/// Vulnerable.
+/// </summary>
+public interface IVulnerable
+{
+	void ApplyDamage(ProjectileController projectile);
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface INonConsumableStoreItem
+{
+    bool Owned(PlayerProfile profile);
+}

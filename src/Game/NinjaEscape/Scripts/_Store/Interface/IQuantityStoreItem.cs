@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IQuantityStoreItem
+{
+    int GetQuantity(PlayerProfile profile);
+}

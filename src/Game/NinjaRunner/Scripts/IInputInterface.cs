@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IInputInterface 
+{
+    void HandleGesture(Gesture.GestureData data);
+
+    void HandleTap(Vector2 position);
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LandZoneTrigger : MonoBehaviour, IInteractable {
+
+	
+	public void Interact(MovementController movementController) {
+		movementController.Land();
+	}
+	
+	
+}

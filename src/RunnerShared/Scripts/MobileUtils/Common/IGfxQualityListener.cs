@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IGfxQualityListener 
+{
+    void ChangeGfxQuality(GfxQualitySettings.GfxQuality quality);
+}

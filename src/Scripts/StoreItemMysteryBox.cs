@@ -1,0 +1,7 @@
+public class StoreItemMysteryBox : StoreItemData
+{
+	public override bool Apply(PlayerProfile profile)
+	{
+		return true;
+	}
+}

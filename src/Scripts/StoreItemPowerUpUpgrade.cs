@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class StoreItemPowerUpUpgrade : StoreItemData, IUpgradableStoreItem
+{
+	[SerializeField] private PowerUp _powerUp;
+	[SerializeField] private List<int> _costPerLevel;
+
+	public int GetUpgradeLevel(PlayerProfile profile)
+	{
+		return profile.GetPowerUpUpgradeLevel(_powerUp);
+	}
+
+	public override int GetSoftCurrencyCost(PlayerProfile profile)
+	{
+		return _costPerLevel[GetUpgradeLevel(profile)];
+	}
+
+	public override bool Apply(PlayerProfile profile)
+	{
+		int level = profile.GetPowerUpUpgradeLevel(_powerUp);
+		level++;
+		profile.SetPowerUpUpgradeLevel(_powerUp, level);
+		return true;
+	}
+}
