@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Prime31;
-using FG;
 using System;
 
 public class RunnerController : Singleton<RunnerController>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using P31;
 
 [Serializable]
 public class MissionUsePowerUpsData : MissionData
