@@ -63,18 +63,18 @@ public class UICheckbox : MonoBehaviour
     public bool startsChecked = true;
     public GameObject eventReceiver;
     public string functionName = "OnActivate";
-    bool _checked, _started;
+    bool _checked, _initialized;
 
-    void Start() { if (!_started) { _started = true; _checked = startsChecked; } }
+    void Start() { if (!_initialized) { _initialized = true; _checked = startsChecked; } }
     void OnClick() { isChecked = !isChecked; }
 
     public bool isChecked
     {
-        get { return _started ? _checked : startsChecked; }
+        get { return _initialized ? _checked : startsChecked; }
         set
         {
             bool was = isChecked;
-            _started = true;
+            _initialized = true;
             _checked = value;
             if (was == value || eventReceiver == null || string.IsNullOrEmpty(functionName)) return;
             current = this;
