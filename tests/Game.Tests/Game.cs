@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as the example does, with its own save folder, and plays it with the example's commands.
+/// </summary>
+public class Game : IDisposable
+{
+	static readonly GameServers Servers = new GameServers();
+
+	public readonly Host Host = new Host();
+	public readonly List<string> Log = new List<string>();
+	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "runner-tests", Guid.NewGuid().ToString("N"));
+
+	public Game(string facebookAccount = null, bool start = true)
+	{
+		Directory.CreateDirectory(DataDir);
+		Environment.SetEnvironmentVariable("RUNNER_DATA_DIR", DataDir);
+		Environment.SetEnvironmentVariable("RUNNER_HOST_MAP", Servers.HostMap);
+		string account = null;
+		if (facebookAccount != null)
+		{
+			account = Path.Combine(DataDir, "account.json");
+			File.WriteAllText(account, facebookAccount);
+		}
+		Environment.SetEnvironmentVariable("RUNNER_FB_ACCOUNT", account);
+		Debug.Logged += OnLog;
+		if (start)
+			Start();
+	}
+
+	public static GameServers Server { get { return Servers; } }
+
+	public RunnerController Runner { get { return RunnerController.Instance; } }
+	public MovementController Player { get { return RunnerController.Instance.MovementController; } }
+	public PlayerProfile Profile { get { return RunnerApp.Instance.PlayerProfile; } }
+	public GameData Data { get { return Boot.Data; } }
+
+	/// <summary>Loads the game, as launching the app does, and waits on the home screen.</summary>
+	public void Start()
+	{
+		Engine.Reset();
+		Boot.Start();
+		Host.Wait(2f);
+	}
+
+	/// <summary>Quits and launches the game again over the same save folder.</summary>
+	public void Restart()
+	{
+		Start();
+	}
+
+	public void Play(params string[] commands)
+	{
+		foreach (string command in commands)
+			Host.Run(command);
+	}
+
+	public string Screen { get { return Host.Screen(); } }
+
+	public string State
+	{
+		get { return typeof(RunnerController).GetField("_currentScreen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Runner).ToString(); }
+	}
+
+	public T Find<T>(string name) where T : Component
+	{
+		GameObject go = Host.Find(name, null);
+		return go == null ? null : go.GetComponent<T>();
+	}
+
+	public bool Active(string name)
+	{
+		return Host.Find(name, null) != null;
+	}
+
+	void OnLog(LogType type, string text)
+	{
+		Log.Add(text);
+		if (type == LogType.Exception || type == LogType.Error)
+			Errors.Add(text);
+	}
+
+	public readonly List<string> Errors = new List<string>();
+
+	public void Dispose()
+	{
+		Debug.Logged -= OnLog;
+		Engine.Reset();
+		try { Directory.Delete(DataDir, true); } catch (IOException) { }
+	}
+}
