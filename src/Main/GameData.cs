@@ -184,9 +184,9 @@ public class GameData
 		return parent => { for (float z = from; z <= to; z += 3f) Coin(parent, x, y, z); };
 	}
 
-	private static System.Action<Transform> Obstacle(string name, float x, float z, float bottom, float height, float width = 2.8f)
+	private static System.Action<Transform> Obstacle(string name, float x, float z, float bottom, float height, float width = 2.8f, float length = 1f)
 	{
-		return parent => Build.Box(parent, name, x, bottom + height / 2f, z, width, height, 1f);
+		return parent => Build.Box(parent, name, x, bottom + height / 2f, z, width, height, length);
 	}
 
 	private System.Action<Transform> Barrel(float x, float z)
@@ -238,6 +238,19 @@ public class GameData
 		return parent => Build.Add<PlayerPathSpawner>(Build.Go("JumpPath", parent, x, 0.5f, z), "_prefab", CoinPrefab);
 	}
 
+	/// <summary>
+	/// A tutorial obstacle: instead of a crash, touching it sends the player back to try again.
+	/// </summary>
+	private LevelChunk TutorialChunk(string name, float bottom, float height, float width, float coinLane)
+	{
+		return Chunk(name, 40f, Coins(coinLane, 5f, 35f), parent =>
+		{
+			BoxCollider box = Build.Box(parent, "PlayAgainTrigger", Lane - width / 2f + 1.5f, bottom + height / 2f, 25f, width, height, 1f, true);
+			box.gameObject.layer = 2;
+			Build.Add<PlayAgainChunkTrigger>(box.gameObject);
+		});
+	}
+
 	private static LevelChunkSequence.Block Block(string name, int repetitions, params LevelChunk[] chunks)
 	{
 		var list = new List<LevelChunkSequence.BlockChunk>();
@@ -256,8 +269,7 @@ public class GameData
 		LevelChunk coins = Chunk("CoinLine", 40f, Coins(0f, 5f, 35f));
 		LevelChunk jump = Chunk("JumpObstacle", 40f, Obstacle("JumpPlatform", 0f, 20f, 0f, 1f, 10f), Coins(-Lane, 5f, 35f));
 		LevelChunk slide = Chunk("SlideObstacle", 40f, Obstacle("SlideBar", 0f, 20f, 1.4f, 3f, 10f), Coins(Lane, 5f, 35f));
-		LevelChunk dodge = Chunk("DodgeObstacle", 40f, Obstacle("Wall", 0f, 25f, 0f, 4f), Obstacle("Wall", Lane, 25f, 0f, 4f), Coins(-Lane, 10f, 35f));
-		LevelChunk playAgain = Chunk("PlayAgain", 40f, Trigger<PlayAgainChunkTrigger>("PlayAgainTrigger", 30f));
+		LevelChunk dodge = Chunk("DodgeObstacle", 40f, Obstacle("Wall", 0f, 25f, 0f, 4f, 2.8f, 6f), Obstacle("Wall", Lane, 25f, 0f, 4f, 2.8f, 6f), Coins(-Lane, 10f, 35f));
 		LevelChunk barrels = Chunk("Barrels", 40f, Barrel(0f, 25f), Barrel(-Lane, 30f), Coins(Lane, 5f, 35f));
 		LevelChunk powerUps = Chunk("PowerUps", 40f, PowerUpItem(Magnet, 0f, 15f), PowerUpItem(ScoreMultiplier, -Lane, 25f), PowerUpItem(Invencible, Lane, 25f), Coins(0f, 20f, 35f));
 		LevelChunk specials = Chunk("Specials", 40f, PowerUpItem(MultiJump, 0f, 10f), PowerUpItem(ExtraJumpSpeed, -Lane, 20f), PowerUpItem(UltraSpeed, Lane, 30f), MisteryBox(0f, 30f));
@@ -270,7 +282,8 @@ public class GameData
 
 		Sequences.Add(Build.Asset<LevelChunkSequence>("Tutorial", "_blocks", new List<LevelChunkSequence.Block>
 		{
-			Block("Start", 1, coins), Block("Jump", 1, jump), Block("Slide", 1, slide), Block("Dodge", 1, dodge), Block("TryAgain", 1, playAgain)
+			Block("Start", 1, coins), Block("Jump", 1, TutorialChunk("TutorialJump", 0f, 1f, 10f, -Lane)),
+			Block("Slide", 1, TutorialChunk("TutorialSlide", 1.4f, 3f, 10f, Lane)), Block("Dodge", 1, TutorialChunk("TutorialDodge", 0f, 4f, 6f, -Lane))
 		}));
 		Sequences.Add(Build.Asset<LevelChunkSequence>("Endless", "_blocks", new List<LevelChunkSequence.Block>
 		{

@@ -87,8 +87,9 @@ namespace UnityEngine
                 Collider blocker = null;
                 foreach (Collider c in solids)
                 {
-                    Bounds o = c.bounds;
-                    if (!Physics.Overlap(moved, o)) continue;
+                    Bounds o = c.bounds, swept = moved;
+                    swept.Encapsulate(b);
+                    if (!Physics.Overlap(swept, o) || Physics.Overlap(b, o)) continue;
                     if (axis != 1 && o.max.y - b.min.y <= stepOffset && o.max.y > b.min.y)
                     {
                         transform.position += new Vector3(0, o.max.y - b.min.y + 0.001f, 0);

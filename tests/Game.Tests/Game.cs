@@ -17,7 +17,10 @@ public class Game : IDisposable
 	public readonly List<string> Log = new List<string>();
 	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "runner-tests", Guid.NewGuid().ToString("N"));
 
-	public Game(string facebookAccount = null, bool start = true)
+	readonly Action<Game> _setup;
+
+	/// <summary>setup runs once the Main scene is loaded, before the Game scene starts.</summary>
+	public Game(string facebookAccount = null, bool start = true, Action<Game> setup = null)
 	{
 		Directory.CreateDirectory(DataDir);
 		Environment.SetEnvironmentVariable("RUNNER_DATA_DIR", DataDir);
@@ -30,6 +33,7 @@ public class Game : IDisposable
 		}
 		Environment.SetEnvironmentVariable("RUNNER_FB_ACCOUNT", account);
 		Debug.Logged += OnLog;
+		_setup = setup;
 		if (start)
 			Start();
 	}
@@ -46,7 +50,34 @@ public class Game : IDisposable
 	{
 		Engine.Reset();
 		Boot.Start();
+		if (_setup != null)
+			_setup(this);
 		Host.Wait(2f);
+	}
+
+	/// <summary>The tutorial is done and the level is made of these chunks only, in this order, again and again.</summary>
+	public void OnlyChunks(params string[] names)
+	{
+		Profile.TutorialDone = true;
+		var blocks = new List<LevelChunkSequence.Block>();
+		foreach (string name in names)
+		{
+			int repetitions = blocks.Count < names.Length - 1 ? 1 : 0;
+			LevelChunk chunk = Data.Prefabs.Find(name).GetComponent<LevelChunk>();
+			var chunks = new List<LevelChunkSequence.BlockChunk> { Build.Data<LevelChunkSequence.BlockChunk>("_prefab", chunk, "_randomWeight", 1f) };
+			blocks.Add(Build.Data<LevelChunkSequence.Block>("_chance", 1f, "_minRepetitions", repetitions, "_maxRepetitions", repetitions, "_chunks", chunks));
+		}
+		LevelChunkSequence endless = Build.Asset<LevelChunkSequence>("Test", "_blocks", blocks);
+		Data.Sequences.Clear();
+		Data.Sequences.Add(endless);
+		Data.Sequences.Add(endless);
+	}
+
+	/// <summary>Lets the run go on until the player has passed z.</summary>
+	public void RunTo(float z)
+	{
+		for (int frame = 0; frame < 3000 && Player.transform.position.z < z; frame++)
+			Host.Wait(1f / 30f);
 	}
 
 	/// <summary>Quits and launches the game again over the same save folder.</summary>

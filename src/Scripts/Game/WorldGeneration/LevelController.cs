@@ -347,6 +347,8 @@ public class LevelController : MonoBehaviour
         {
             if (!_chunkSequenceBlockEnumerator.MoveNext())
             {
+                if (RunnerApp.Instance != null)
+                    RunnerApp.Instance.PlayerProfile.TutorialDone = true;
                 MoveNextChunkSequence();
                 MoveNextChunkSequenceBlock();
                 break;
