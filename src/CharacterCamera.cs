@@ -106,7 +106,7 @@ public class CharacterCamera : MonoBehaviour
     {
         _targetPosition = Vector3.zero;
         _targetEye = Vector3.forward;
-        _currentDistance = _distanceDanger;
+        _currentDistance = _distance;
         _targetDistance = _currentDistance;
         _pixelTopLimit = Camera.main.pixelHeight * (1f - _topLimit);
         _pixelBottomLimit = Camera.main.pixelHeight * _bottomLimit;

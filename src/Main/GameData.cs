@@ -223,13 +223,14 @@ public class GameData
 		};
 	}
 
+	/// <summary>An oncoming cart that meets the player at z.</summary>
 	private System.Action<Transform> Moving(float x, float z)
 	{
 		return parent =>
 		{
-			BoxCollider box = Build.Box(parent, "MovingCart", x, 1f, z, 2.8f, 2f, 2f);
+			BoxCollider box = Build.Box(Build.Go("MeetingPoint", parent, 0f, 0f, z).transform, "MovingCart", x, 1f, 0f, 2.8f, 2f, 2f);
 			Build.Add<Rigidbody>(box.gameObject, "useGravity", false);
-			Build.Add<Moveable>(box.gameObject, "_speed", 5f, "_trigger", box.transform);
+			Build.Add<Moveable>(box.gameObject, "_speed", -5f, "_trigger", box.transform);
 		};
 	}
 

@@ -64,7 +64,9 @@ public static class GameScene
 		Build.Add<CharacterCamera>(cameraObject, "_target", player.transform, "_introToFollow", Build.Curve(0f, 0f, 0.5f, 1f));
 		GameObject light = Build.Go("CharacterLight", world, 0f, 10f, 0f);
 		Build.Add<Light>(light);
-		CharacterLight characterLight = Build.Add<CharacterLight>(light, "_targetLight", Build.Go("LightTarget", world).transform, "_interpolationCurve", Build.Curve(0f, 0f, 1f, 1f));
+		Transform lightTarget = Build.Go("LightTarget", world).transform;
+		lightTarget.rotation = Quaternion.Euler(50f, -30f, 0f);
+		CharacterLight characterLight = Build.Add<CharacterLight>(light, "_targetLight", lightTarget, "_interpolationCurve", Build.Curve(0f, 0f, 1f, 1f));
 		GameObject shadow = Build.Go("BlobShadow", world);
 		Build.Add<MeshRenderer>(shadow);
 		BlobShadow blobShadow = Build.Add<BlobShadow>(shadow, "_target", player.transform);

@@ -182,13 +182,15 @@ namespace UnityEngine
                 if ((r.constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
                 if ((r.constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
                 if ((r.constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
-                r.transform.position += v;
                 Collider own = r.GetComponent<Collider>();
+                Bounds swept = own != null ? own.bounds : new Bounds();
+                r.transform.position += v;
                 if (own == null || !own.Live) continue;
+                swept.Encapsulate(own.bounds);
                 foreach (Collider c in Live().ToArray())
                 {
                     if (c == own || c.transform.IsChildOf(r.transform) || own.isTrigger || c.isTrigger) continue;
-                    bool overlap = Overlap(own.bounds, c.bounds);
+                    bool overlap = Overlap(swept, c.bounds);
                     if (!Contact(own, c, overlap)) continue;
                     Vector3 n = (own.bounds.center - c.bounds.center).normalized;
                     Vector3 p = (own.bounds.center + c.bounds.center) * 0.5f;
