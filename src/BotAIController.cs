@@ -47,6 +47,7 @@ public class BotAIController : MonoBehaviour
 
     private void Update()
     {
+        ProcessAi();
     }
 
     public void ProcessAi()

@@ -116,3 +116,48 @@ public class EndOfRunTests
 		}
 	}
 }
+
+public class JumpTests
+{
+	[Fact]
+	public void JumpPathCoinsFollowTheJumpArcAndAreCollectedByJumping()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("JumpPathCoins")))
+		{
+			game.Play("tap", "wait 1");
+			game.Player.MaxSpeed = 11f;
+			game.Play("wait 1");
+			PlayerPathSpawner spawner = Object.FindObjectsOfType<PlayerPathSpawner>().OrderBy(p => p.transform.position.z).First();
+			float[] heights = spawner.GetComponentsInChildren<Coin>().Select(c => c.transform.position.y - spawner.transform.position.y).ToArray();
+			Assert.True(heights.Length >= 4);
+			Assert.True(heights.Max() > 1.5f);
+			Assert.True(heights.First() < heights.Max() && heights.Last() < heights.Max());
+
+			int pickups = 0;
+			game.Player.EventCollectCoin += amount => pickups++;
+			game.RunTo(spawner.transform.position.z - 0.5f);
+			game.Play("swipe up");
+			game.RunTo(spawner.transform.position.z + 25f);
+			Assert.True(pickups >= heights.Length - 1);
+			Assert.Equal("Game", game.State);
+		}
+	}
+
+	[Fact]
+	public void ADoubleJumpCharacterJumpsAgainInTheAir()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("CoinLine")))
+		{
+			CharacterData jumper = game.Data.Characters[1];
+			game.Profile.SetCharacterOwned(jumper, true);
+			game.Profile.SetCharacterEquipped(jumper, true);
+			RunnerApp.Instance.SaveGame();
+			game.Restart();
+			Assert.NotNull(game.Player.transform.Find("Jumper"));
+			game.Play("tap", "wait 2", "swipe up", "wait 0.3");
+			float single = game.Player.transform.position.y;
+			game.Play("swipe up", "wait 0.3");
+			Assert.True(game.Player.transform.position.y > single + 0.5f);
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using Xunit;
+
+public class BotTests
+{
+	[Fact]
+	public void TheBotSteersAroundWallsThroughTheInputController()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("DodgeObstacle")))
+		{
+			int gestures = 0;
+			Object.FindObjectOfType<InputController>().EventHandleGesture += data => gestures++;
+			game.Host.StartBot();
+			game.Play("tap");
+			game.RunTo(300f);
+			Assert.Equal("Game", game.State);
+			Assert.True(gestures > 0);
+			Assert.True(game.Player.transform.position.x < -2f);
+		}
+	}
+}
