@@ -217,7 +217,7 @@ public class GameData
 	{
 		return parent =>
 		{
-			BoxCollider box = Build.Box(parent, name, 0f, 1.5f, z, 10f, 3f, 1f, true);
+			BoxCollider box = Build.Box(parent, name, 0f, 20f, z, 10f, 40f, 1f, true);
 			box.gameObject.layer = 2;
 			Build.Add<T>(box.gameObject, fields);
 		};

@@ -110,6 +110,7 @@ namespace UnityEngine
             if (_suspend > 0) return;
             foreach (Component c in go._components.ToArray())
             {
+                if (c is Animator && !active) ((Animator)c).Rebind();
                 var b = c as MonoBehaviour;
                 if (b == null || b._destroyed) continue;
                 if (active)

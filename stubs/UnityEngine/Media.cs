@@ -123,6 +123,8 @@ namespace UnityEngine
         public void SetTrigger(string name) { _parameters[StringToHash(name)] = true; }
         public void ResetTrigger(string name) { _parameters.Remove(StringToHash(name)); }
         public void Play(string stateName) { state = stateName; _next = null; _stateStart = Time.time; }
+        /// <summary>Back to the first state, as when its object is deactivated; parameters stay.</summary>
+        public void Rebind() { if (transitions.Count > 0) Play(transitions[0].from); }
         public void ForceStateNormalizedTime(float t) { _stateStart = Time.time - t * stateLength; }
 
         void Advance()

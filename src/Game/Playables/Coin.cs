@@ -157,6 +157,7 @@ public class Coin : MonoBehaviour, IInteractable, IPoolable
 	public void PoolReset(GameObject original) {
 		EnableVisual(true);
 		_movetoTarget = false;
+		transform.localPosition = original.transform.localPosition;
 	}
 	#endregion
 	
