@@ -112,20 +112,31 @@ public class Host
 		Wait(2 * Frame);
 	}
 
-	/// <summary>The active object of that name; with a text, the one with a label showing that text beside it.</summary>
+	/// <summary>The active object of that name; with a text, the one that shares a parent with a label showing that text,
+	/// no other object of that name being under that parent.</summary>
 	public static GameObject Find(string name, string text)
 	{
+		GameObject best = null;
+		int bestDistance = int.MaxValue;
 		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
 		{
 			if (t.name != name)
 				continue;
 			if (string.IsNullOrEmpty(text))
 				return t.gameObject;
-			for (Transform p = t.parent; p != null; p = p.parent)
+			int distance = 0;
+			for (Transform p = t; p != null && distance < bestDistance; p = p.parent, distance++)
 				if (p.GetComponentsInChildren<UILabel>().Any(l => l.enabled && l.text.Contains(text)))
-					return t.gameObject;
+				{
+					if (p.GetComponentsInChildren<Transform>().Count(x => x.name == name) == 1)
+					{
+						best = t.gameObject;
+						bestDistance = distance;
+					}
+					break;
+				}
 		}
-		return null;
+		return best;
 	}
 
 	/// <summary>The active labels with their text, the screen state, and the player.</summary>
@@ -144,7 +155,7 @@ public class Host
 		{
 			object state = typeof(RunnerController).GetField("_currentScreen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runner);
 			MovementController player = runner.MovementController;
-			lines.Add(string.Format("state {0}; player at {1}, speed {2:F1}, lives {3}", state, player.transform.position, player.CurrentSpeed, player.Lifes));
+			lines.Add(string.Format("state {0}; player at {1}, speed {2:F1}, lives {3}, mystery boxes {4}", state, player.transform.position, player.CurrentSpeed, player.Lifes, player.CollectedMisteryBoxes));
 		}
 		return string.Join(Environment.NewLine, lines);
 	}

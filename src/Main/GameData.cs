@@ -75,9 +75,11 @@ public class GameData
 		return Build.Set(item, fields);
 	}
 
-	private StoreItemData.IapId Iap(string id)
+	/// <summary>The item is bought with real money, under this product id.</summary>
+	private static T Iap<T>(T item, string productId) where T : StoreItemData
 	{
-		return Build.Data<StoreItemData.IapId>("_defaultId", id, "_platformIds", null);
+		Build.Set(item.IapIdentification, "_defaultId", productId);
+		return item;
 	}
 
 	private StoreCategory Category(string name, bool listPreview, params StoreItemData[] items)
@@ -99,17 +101,17 @@ public class GameData
 		RevivePacks.Add(Item<StoreItemRevive>("Revive", powerUps, 500, "_quantity", 1));
 		RevivePacks.Add(Item<StoreItemRevive>("RevivePack", powerUps, 2000, "_quantity", 5));
 		MysteryBoxItem = Item<StoreItemMysteryBox>("MysteryBox", extras, 1200);
-		StoreItemData doubleCoins = Item<StoreItemDoubleCoins>("DoubleCoins", extras, 0, "_iapId", Iap("com.example.ninjarun.doublecoins"));
-		StoreItemData skip = Item<StoreItemSkipMission>("SkipMission", extras, 0, "_missionSetIndex", 0);
+		StoreItemData doubleCoins = Item<StoreItemDoubleCoins>("DoubleCoins", extras, 10000);
+		StoreItemData skip = Item<StoreItemSkipMission>("SkipMission", extras, 0, "_missionSetIndex", 1);
 		StoreItemData[] characterItems =
 		{
 			Item<StoreItemCharacter>("NinjaCharacter", characters, 0, "_character", DefaultCharacter, "_previewModel", DefaultCharacter.CharacterUIPrefab),
 			Item<StoreItemCharacter>("JumperCharacter", characters, 3000, "_character", jumper, "_previewModel", jumper.CharacterUIPrefab),
 			Item<StoreItemCharacter>("SprinterCharacter", characters, 0, "_character", sprinter, "_previewModel", sprinter.CharacterUIPrefab, "_friendsNeeded", 3),
-			Item<StoreItemCharacter>("MasterCharacter", characters, 0, "_character", master, "_previewModel", master.CharacterUIPrefab, "_iapId", Iap("com.example.ninjarun.master"))
+			Iap(Item<StoreItemCharacter>("MasterCharacter", characters, 0, "_character", master, "_previewModel", master.CharacterUIPrefab), "com.example.ninjarun.master")
 		};
-		CoinPacks.Add(Item<StoreItemSoftCurrency>("CoinsSmall", currency, 0, "_quantity", 5000, "_iapId", Iap("com.example.ninjarun.coins5000")));
-		CoinPacks.Add(Item<StoreItemSoftCurrency>("CoinsLarge", currency, 0, "_quantity", 25000, "_iapId", Iap("com.example.ninjarun.coins25000")));
+		CoinPacks.Add(Iap(Item<StoreItemSoftCurrency>("CoinsSmall", currency, 0, "_quantity", 5000), "com.example.ninjarun.coins5000"));
+		CoinPacks.Add(Iap(Item<StoreItemSoftCurrency>("CoinsLarge", currency, 0, "_quantity", 25000), "com.example.ninjarun.coins25000"));
 
 		var all = new List<StoreItemData> { headStart, multiplier, invencible };
 		all.AddRange(RevivePacks);

@@ -337,10 +337,11 @@ public static class GameScene
 			return board;
 		}
 
-		private StoreListItem ListItem(string name)
+		private StoreListItem ListItem(string name, bool preview)
 		{
 			GameObject item = Build.Go(name, _prefabs);
 			Transform t = item.transform;
+			Transform previewAnchor = Build.Go("PreviewAnchor", t).transform;
 			Build.Add<BoxCollider>(item, "size", new Vector3(1f, 0.2f, 1f));
 			GameObject count = Label(t, "InventoryCount").gameObject;
 			GameObject bar = Build.Go("UpgradeBar", t);
@@ -348,7 +349,9 @@ public static class GameScene
 			for (int i = 0; i < levels.Length; i++)
 				levels[i] = Build.Sprite(bar.transform, "Level" + (i + 1)).gameObject;
 			StoreListItem listItem = item.AddComponent<StoreListItem>();
-			return Build.Set(listItem, "_iconAnchor", Build.Go("IconAnchor", t).transform, "_previewAnchor", Build.Go("PreviewAnchor", t).transform,
+			if (preview)
+				Build.Add<UIButtonMessage>(Build.Add<BoxCollider>(previewAnchor.gameObject).gameObject, "target", item, "functionName", "ShowDescription");
+			return Build.Set(listItem, "_iconAnchor", Build.Go("IconAnchor", t).transform, "_previewAnchor", previewAnchor,
 				"_itemTitle", Label(t, "ItemTitle"), "_itemDescription", Label(t, "ItemDescription"),
 				"_itemInventoryCount", Build.Add<UILabelLocalize>(count, "_key", "storeItemInventoryCount"), "_price", Label(t, "Price"), "_friends", Label(t, "FriendsNeeded"),
 				"_softCurrencyBuyButton", Button(t, "BuyButton", listItem, "ItemClick"), "_iapBuyButton", Button(t, "IapBuyButton", listItem, "ItemClick"),
@@ -380,7 +383,7 @@ public static class GameScene
 			GameObject back = Build.Go("BackGroup", t);
 			Button(back.transform, "StoreBackButton", runner, "HideStore");
 			return Build.Set(store, "_dragPanel", drag, "_listAnchor", Build.Go("StoreList", panel.transform).transform, "_verticalList", vertical,
-				"_listItemPreviewList", ListItem("StorePreviewItem").gameObject, "_listItem", ListItem("StoreListItem").gameObject, "_listItemCategory", category,
+				"_listItemPreviewList", ListItem("StorePreviewItem", true).gameObject, "_listItem", ListItem("StoreListItem", false).gameObject, "_listItemCategory", category,
 				"_softCurrencyLabel", Label(t, "StoreCoins"), "_popupController", Popup, "_waiMessageController", Wait, "_misteryBoxUIController", MisteryBox,
 				"storeNoEnoughCoinsMessageTextId", "storeNoEnoughCoinsMessage", "storeNoEnoughCoinsTitleTextId", "storeNoEnoughCoinsTitle",
 				"storePurchaseFailTitleTextId", "storePurchaseFailTitle", "storePurchaseFailMessageTextId", "storePurchaseFailMessage",

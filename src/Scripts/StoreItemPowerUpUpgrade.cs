@@ -13,7 +13,7 @@ public class StoreItemPowerUpUpgrade : StoreItemData, IUpgradableStoreItem
 
 	public override int GetSoftCurrencyCost(PlayerProfile profile)
 	{
-		return _costPerLevel[GetUpgradeLevel(profile)];
+		return _costPerLevel[Mathf.Min(GetUpgradeLevel(profile), _costPerLevel.Count - 1)];
 	}
 
 	public override bool Apply(PlayerProfile profile)

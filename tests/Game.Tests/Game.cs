@@ -73,6 +73,14 @@ public class Game : IDisposable
 		Data.Sequences.Add(endless);
 	}
 
+	/// <summary>Runs until the player crashes, declines the revive and waits for the results.</summary>
+	public void CrashAndContinue()
+	{
+		for (int frame = 0; frame < 3000 && State == "Game"; frame++)
+			Host.Wait(1f / 30f);
+		Play("wait 2.5", "click ReviveContinueButton", "wait 1.5");
+	}
+
 	/// <summary>Lets the run go on until the player has passed z.</summary>
 	public void RunTo(float z)
 	{

@@ -117,3 +117,38 @@ public class PowerUpTests
 		}
 	}
 }
+
+public class MisteryBoxTests
+{
+	[Fact]
+	public void CollectedBoxesOpenOneATapAfterTheRunWithPrizesSavedThenTheResultsShow()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("MisteryBoxes", "JumpObstacle")))
+		{
+			game.Play("tap");
+			game.RunTo(50f);
+			game.Play("swipe left");
+			for (int i = 0; i < 600 && game.State == "Game"; i++)
+				game.Host.Wait(1f / 30f);
+			Assert.Equal(2, game.Player.CollectedMisteryBoxes);
+			game.Play("wait 2.5", "click ReviveContinueButton", "wait 1");
+			Assert.True(game.Active("MisteryBoxUI"));
+			var prizes = new System.Collections.Generic.List<StoreItemData>();
+			game.Find<MisteryBoxUIController>("MisteryBoxUI").EventReceiveItem += prizes.Add;
+
+			int coins = game.Profile.SoftCurrency, revives = game.Profile.ExtralLifes;
+			game.Play("click MisteryBoxUI", "wait 1.5");
+			Assert.Single(prizes);
+			Assert.True(game.Active("PrizeName"));
+			game.Play("click MisteryBoxUI", "wait 0.5", "click MisteryBoxUI", "wait 1.5");
+			Assert.Equal(2, prizes.Count);
+			Assert.Equal(game.Profile.SoftCurrency.ToString(), game.Find<UILabel>("BoxCoins").text);
+			Assert.True(game.Profile.SoftCurrency > coins || game.Profile.ExtralLifes > revives || prizes.Any(p => p is StoreItemPowerUp));
+			game.Play("click MisteryBoxUI", "wait 1");
+			Assert.False(game.Active("MisteryBoxUI"));
+			Assert.Equal("Result", game.State);
+			Assert.True(game.Active("EndUI"));
+			Assert.Empty(game.Errors);
+		}
+	}
+}
