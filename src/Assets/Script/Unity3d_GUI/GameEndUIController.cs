@@ -25,6 +25,7 @@ public class GameEndUIController : MonoBehaviour
 		_continueButton.SetActive(showContinueButton);
 		_buttons.SetActive(false);
 		Invoke("ShowButtons", popupDelay);
+		ShowFriendsList();
 	}
 
 	private void ShowButtons()
