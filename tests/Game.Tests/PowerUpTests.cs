@@ -137,7 +137,9 @@ public class MisteryBoxTests
 			game.Find<MisteryBoxUIController>("MisteryBoxUI").EventReceiveItem += prizes.Add;
 
 			int coins = game.Profile.SoftCurrency, revives = game.Profile.ExtralLifes;
-			game.Play("click MisteryBoxUI", "wait 1.5");
+			game.Play("click MisteryBoxUI");
+			Assert.True(SoundManager.Instance.IsPlaying(game.Data.Sounds["BoxOpen"]));
+			game.Play("wait 1.5");
 			Assert.Single(prizes);
 			Assert.True(game.Active("PrizeName"));
 			game.Play("click MisteryBoxUI", "wait 0.5", "click MisteryBoxUI", "wait 1.5");

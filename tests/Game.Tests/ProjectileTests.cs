@@ -15,6 +15,8 @@ public class ProjectileTests
 			Assert.NotNull(destroyed);
 			Assert.Equal("Barrel", destroyed.name);
 			Assert.False(destroyed.collider.enabled);
+			Assert.True(SoundManager.Instance.IsPlaying(game.Data.Sounds["Throw"]));
+			Assert.True(SoundManager.Instance.IsPlaying(game.Data.Sounds["Destroy"]));
 			game.RunTo(70f);
 			Assert.Equal("Game", game.State);
 			Assert.Empty(game.Errors);

@@ -36,6 +36,7 @@ public class RunTests
 			int collected = game.Profile.SoftCurrency - before;
 			Assert.True(collected >= 10);
 			Assert.Equal(collected.ToString(), game.Find<UILabel>("Coins").text);
+			Assert.True(SoundManager.Instance.IsPlaying(game.Data.Sounds["Coin"]));
 
 			game.Profile.DoubleCoins = true;
 			int pickups = 0;
