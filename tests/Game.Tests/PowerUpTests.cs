@@ -109,6 +109,7 @@ public class PowerUpTests
 			Assert.False(game.Active("PowerUpButtonTwo"));
 			Assert.Equal(2, game.Profile.GetPowerUpQuantity(game.Data.ScoreMultiplier));
 			game.Play("wait 6");
+			Assert.Equal(Vector3.one, game.Find<Transform>("PowerUpButtonFixed").Find("IconAnchor").localScale);
 			game.Play("click PowerUpButtonFixed");
 			Assert.Equal(0, game.Profile.GetPowerUpQuantity(game.Data.Invencible));
 			Assert.False(game.Active("PowerUpButtonFixed"));

@@ -46,7 +46,7 @@ public class PowerUpHudButton : MonoBehaviour
 			_icon = Instantiate(icon.gameObject) as GameObject;
 			_icon.transform.parent = _iconAnchor;
 			_icon.transform.localPosition = Vector3.zero;
-			_icon.transform.parent.localScale *= 2f;
+			_icon.transform.localScale *= 2f;
 		}
 	}
 }
