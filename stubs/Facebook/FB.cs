@@ -49,8 +49,6 @@ public static class FB
 
     public static bool IsInitialized { get; private set; }
     public static bool IsLoggedIn { get { return _loggedIn; } }
-    public static string UserId { get { return _loggedIn ? _account.id : ""; } }
-    public static string AccessToken { get { return _loggedIn ? "token-" + _account.id : ""; } }
 
     public static void Init(Facebook.InitDelegate onInitComplete, Facebook.HideUnityDelegate onHideUnity = null, string authResponse = null)
     {

@@ -3,33 +3,25 @@
 using System;
 using UnityEngine;
 
-public enum UIWidgetPivot { Center, Left, Right, Top, Bottom }
 
 public class UIWidget : MonoBehaviour
 {
     public Color color = Color.white;
     public int depth;
-    public UIWidgetPivot pivot;
     public float alpha { get { return color.a; } set { color.a = value; } }
-    public void MakePixelPerfect() { }
-    public void MarkAsChanged() { }
 }
 
 public class UILabel : UIWidget
 {
     public string text = "";
-    public int lineWidth;
-    public bool multiLine = true;
 }
 
 public class UISprite : UIWidget
 {
     public string spriteName = "";
-    public float fillAmount = 1;
 }
 
 public class UISlicedSprite : UISprite { }
-public class UIFilledSprite : UISprite { }
 
 public class UITexture : UIWidget
 {
@@ -46,14 +38,13 @@ public class UIPanel : MonoBehaviour
 public class UISlider : MonoBehaviour
 {
     public float sliderValue = 1;
-    public Transform foreground, thumb;
     public GameObject eventReceiver;
     public string functionName = "OnSliderChange";
 }
 
 public class UIScrollBar : MonoBehaviour
 {
-    public float scrollValue, barSize = 1, alpha = 1;
+    public float scrollValue;
 }
 
 /// <summary>Toggled by a click; sends functionName(isChecked) to its eventReceiver when the state changes.</summary>
@@ -87,7 +78,6 @@ public class UICheckbox : MonoBehaviour
 public class UIImageButton : MonoBehaviour
 {
     public UISprite target;
-    public string normalSprite, hoverSprite, pressedSprite;
 }
 
 public class UIButtonSound : MonoBehaviour
@@ -144,7 +134,6 @@ public class UITweener : MonoBehaviour
     AnimationOrTween.Direction _direction = AnimationOrTween.Direction.Forward;
 
     public AnimationOrTween.Direction direction { get { return _direction; } }
-    public float tweenFactor { get { return _factor; } set { _factor = Mathf.Clamp01(value); } }
 
     public void Play(bool forward)
     {
@@ -170,17 +159,7 @@ public class UITweener : MonoBehaviour
     protected virtual void Sample(float factor) { }
 }
 
-public class TweenPosition : UITweener
-{
-    public Vector3 from, to;
-    protected override void Sample(float f) { transform.localPosition = Vector3.Lerp(from, to, f); }
-}
 
-public class TweenScale : UITweener
-{
-    public Vector3 from = Vector3.one, to = Vector3.one;
-    protected override void Sample(float f) { transform.localScale = Vector3.Lerp(from, to, f); }
-}
 
 /// <summary>Moves its object towards target with a spring; stops there.</summary>
 public class SpringPosition : MonoBehaviour
@@ -211,20 +190,15 @@ public class SpringPosition : MonoBehaviour
 
 public class UIDraggablePanel : MonoBehaviour
 {
-    public UIScrollBar horizontalScrollBar, verticalScrollBar;
+    public UIScrollBar verticalScrollBar;
     public Vector3 scale = Vector3.up;
     public UIPanel panel { get { return GetComponent<UIPanel>(); } }
     public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
-    public void ResetPosition() { }
-    public void UpdateScrollbars(bool recalculate) { }
-    public void SetDragAmount(float x, float y, bool updateScrollbars) { }
     public bool RestrictWithinBounds(bool instant) { return false; }
-    public void Drag(Vector2 delta) { transform.localPosition += new Vector3(delta.x * scale.x, delta.y * scale.y, 0); }
 }
 
 public class UIDragPanelContents : MonoBehaviour
 {
-    public UIDraggablePanel draggablePanel;
 }
 
 namespace AnimationOrTween

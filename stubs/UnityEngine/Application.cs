@@ -13,9 +13,7 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static string loadedLevelName { get { return Engine.LoadedLevel; } }
         public static string persistentDataPath
         {
             get
@@ -56,7 +54,6 @@ namespace UnityEngine
     {
         /// <summary>Every line logged; the host prints them, tests read them.</summary>
         public static event Action<LogType, string> Logged;
-        public static bool isDebugBuild { get { return true; } }
         static void Write(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -76,7 +73,6 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void Break() { }
     }
 
     /// <summary>Kept in prefs.json under Application.persistentDataPath, written on Save.</summary>
@@ -115,18 +111,10 @@ namespace UnityEngine
         }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Mouse0 = 323 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch
-    {
-        public int fingerId;
-        public Vector2 position, deltaPosition;
-        public TouchPhase phase;
-    }
 
     /// <summary>Fed by the host: keys and the mouse (button 0 stands for the finger).</summary>
     public static class Input
@@ -134,15 +122,9 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
         static bool _mouseHeld, _mouseDown, _mouseUp;
         public static Vector3 mousePosition { get; private set; }
-        public static bool GetKey(KeyCode k) { return _held.Contains(k); }
-        public static bool GetKeyDown(KeyCode k) { return _down.Contains(k); }
         public static bool GetKeyUp(KeyCode k) { return _up.Contains(k); }
-        public static bool GetMouseButton(int b) { return b == 0 && _mouseHeld; }
         public static bool GetMouseButtonDown(int b) { return b == 0 && _mouseDown; }
         public static bool GetMouseButtonUp(int b) { return b == 0 && _mouseUp; }
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int i) { throw new ArgumentOutOfRangeException("i"); }
-        public static bool anyKeyDown { get { return _down.Count > 0 || _mouseDown; } }
 
         /// <summary>Host: a key goes down (true) or up (false) before the next frame.</summary>
         public static void SetKey(KeyCode k, bool down)
@@ -164,15 +146,10 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width = 480, height = 800;
-        public static float dpi { get { return 160; } }
-        public static bool sleepTimeout;
     }
 
     public static class SystemInfo
     {
         public static string operatingSystem { get { return "Android OS 4.4.2 / API-19"; } }
-        public static string deviceModel { get { return "Host"; } }
-        public static string deviceUniqueIdentifier { get { return "host-device"; } }
-        public static string graphicsDeviceVendor { get { return "None"; } }
     }
 }

@@ -225,7 +225,6 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     /// <summary>Instantiate: clones a hierarchy with its components' serialized fields, re-pointing references inside the clone.</summary>
     internal static class Cloner

@@ -49,7 +49,6 @@ namespace UnityEngine
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-        public void Normalize() { this = normalized; }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
@@ -212,19 +211,6 @@ namespace UnityEngine
                 }
             return m;
         }
-        public Vector3 MultiplyPoint(Vector3 p) { return MultiplyPoint3x4(p); }
-        public Vector3 MultiplyPoint3x4(Vector3 p)
-        {
-            Vector3 r = new Vector3();
-            for (int i = 0; i < 3; i++) r[i] = this[i, 0] * p.x + this[i, 1] * p.y + this[i, 2] * p.z + this[i, 3];
-            return r;
-        }
-        public Vector3 MultiplyVector(Vector3 p)
-        {
-            Vector3 r = new Vector3();
-            for (int i = 0; i < 3; i++) r[i] = this[i, 0] * p.x + this[i, 1] * p.y + this[i, 2] * p.z;
-            return r;
-        }
     }
 
     public static class Mathf
@@ -244,7 +230,6 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0, 1); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float InverseLerp(float a, float b, float v) { return a == b ? 0 : Clamp01((v - a) / (b - a)); }
         public static float Sign(float f) { return f >= 0 ? 1 : -1; }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
@@ -252,8 +237,6 @@ namespace UnityEngine
         public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static float Round(float f) { return (float)Math.Round(f); }
         public static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
@@ -306,7 +289,6 @@ namespace UnityEngine
         public static Color white { get { return new Color(1, 1, 1, 1); } }
         public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static Color gray { get { return new Color(.5f, .5f, .5f, 1); } }
-        public static Color red { get { return new Color(1, 0, 0, 1); } }
         public static Color green { get { return new Color(0, 1, 0, 1); } }
         public static Color blue { get { return new Color(0, 0, 1, 1); } }
         public static Color yellow { get { return new Color(1, .92f, .016f, 1); } }
@@ -339,11 +321,6 @@ namespace UnityEngine
             Vector3 lo = min, hi = max;
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
-        public bool Intersects(Bounds b)
-        {
-            Vector3 a0 = min, a1 = max, b0 = b.min, b1 = b.max;
-            return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
-        }
         public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
     }
 
@@ -370,7 +347,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
         public int length { get { return keys.Length; } }
         public Keyframe this[int i] { get { return keys[i]; } }
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) { return new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)); }
         public int AddKey(float time, float value)
         {
             var list = new System.Collections.Generic.List<Keyframe>(keys);

@@ -19,7 +19,7 @@ namespace UnityEngine
     {
         public AnimationClip clip;
         public bool enabled;
-        public float speed = 1, weight = 1;
+        public float speed = 1;
         public WrapMode wrapMode;
         float _time, _stamp;
         public string name { get { return clip.name; } }
@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         public AnimationClip clip;
         public List<AnimationClip> clips = new List<AnimationClip>();
-        public bool playAutomatically = true;
         public WrapMode wrapMode;
         Dictionary<string, AnimationState> _states;
 
@@ -58,9 +57,6 @@ namespace UnityEngine
         }
         public AnimationState this[string name] { get { AnimationState s; return States.TryGetValue(name, out s) ? s : null; } }
         public IEnumerator GetEnumerator() { return States.Values.ToList().GetEnumerator(); }
-        public int GetClipCount() { return States.Count; }
-        public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s == null ? null : s.clip; }
-        public void AddClip(AnimationClip c, string name) { c.name = name; clips.Add(c); }
         public bool isPlaying { get { return States.Values.Any(s => s.Playing); } }
         public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.Playing; }
         public bool Play() { return clip != null && Play(clip.name); }
@@ -76,7 +72,6 @@ namespace UnityEngine
         public bool Play(PlayMode mode) { return Play(); }
         public void CrossFade(string name) { Play(name); }
         public void CrossFade(string name, float fadeLength) { Play(name); }
-        public void Blend(string name) { Play(name); }
         public void Stop() { foreach (AnimationState s in States.Values) { s.enabled = false; s.time = 0; } }
         public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
         public void Rewind() { foreach (AnimationState s in States.Values) s.time = 0; }
@@ -89,7 +84,6 @@ namespace UnityEngine
     {
         public int nameHash;
         public float normalizedTime, length;
-        public bool IsName(string name) { return Animator.StringToHash(name) == nameHash || Animator.StringToHash("Base Layer." + name) == nameHash; }
     }
 
     /// <summary>A state change: when the bool parameter has the value (or, with no parameter, when the state's length has passed).</summary>
@@ -121,7 +115,6 @@ namespace UnityEngine
         public float GetFloat(string name) { object v; return _parameters.TryGetValue(StringToHash(name), out v) && v is float ? (float)v : 0; }
         public void SetInteger(string name, int value) { _parameters[StringToHash(name)] = value; }
         public void SetTrigger(string name) { _parameters[StringToHash(name)] = true; }
-        public void ResetTrigger(string name) { _parameters.Remove(StringToHash(name)); }
         public void Play(string stateName) { state = stateName; _next = null; _stateStart = Time.time; }
         /// <summary>Back to the first state, as when its object is deactivated; parameters stay.</summary>
         public void Rebind() { if (transitions.Count > 0) Play(transitions[0].from); }
@@ -147,9 +140,7 @@ namespace UnityEngine
         {
             return name == null ? new AnimatorStateInfo() : new AnimatorStateInfo { nameHash = StringToHash("Base Layer." + name), length = stateLength, normalizedTime = (Time.time - _stateStart) / stateLength };
         }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { Advance(); return Info(state); }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layer) { Advance(); return Info(_next); }
-        public bool IsInTransition(int layer) { Advance(); return _next != null; }
     }
 
     public class AudioClip : Object
@@ -163,7 +154,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1, priority;
-        public bool loop, mute, playOnAwake;
+        public bool loop, playOnAwake;
         float _start = -1, _pausedAt = -1;
         public bool isPlaying
         {
@@ -173,36 +164,15 @@ namespace UnityEngine
         public void Play() { _start = Time.time; _pausedAt = -1; }
         public void Stop() { _start = -1; _pausedAt = -1; }
         public void Pause() { if (_start >= 0 && _pausedAt < 0) _pausedAt = Time.time; }
-        public void UnPause() { if (_pausedAt >= 0) { _start += Time.time - _pausedAt; _pausedAt = -1; } }
         public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1); }
         public void PlayOneShot(AudioClip c, float volumeScale) { clip = c; Play(); }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1;
-        public static bool pause;
-    }
-
-    public class Material : Object
-    {
-        public Color color = Color.white;
-        public Texture mainTexture;
-        public Shader shader;
-        public void SetFloat(string name, float value) { }
-        public void SetColor(string name, Color value) { color = value; }
-    }
-
     public class Renderer : Component
     {
-        public bool enabled = true, castShadows, receiveShadows;
-        public Material material = new Material(), sharedMaterial;
-        public Material[] materials = new Material[0];
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+        public bool enabled = true;
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class ParticleSystem : Component
     {
@@ -217,10 +187,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5;
-        public bool orthographic;
-        public Color backgroundColor = Color.black;
-        public int cullingMask = -1;
+        public float fieldOfView = 60;
         public static Camera main
         {
             get
@@ -247,12 +214,9 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType { Spot, Directional, Point }
     public class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1, range = 10;
-        public LightType type = LightType.Directional;
     }
 
     public class Shader : Object
@@ -262,10 +226,8 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
         public static void SetGlobalFloat(string name, float value) { _globals[name] = value; }
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { _globals[name] = value; }
-        public static void SetGlobalColor(string name, Color value) { _globals[name] = value; }
         public static void EnableKeyword(string k) { _keywords.Add(k); }
         public static void DisableKeyword(string k) { _keywords.Remove(k); }
-        public static bool IsKeywordEnabled(string k) { return _keywords.Contains(k); }
         public static void WarmupAllShaders() { }
     }
 
@@ -274,7 +236,6 @@ namespace UnityEngine
         public static Color color;
         public static Matrix4x4 matrix;
         public static void DrawWireCube(Vector3 c, Vector3 s) { }
-        public static void DrawCube(Vector3 c, Vector3 s) { }
         public static void DrawSphere(Vector3 c, float r) { }
         public static void DrawWireSphere(Vector3 c, float r) { }
         public static void DrawLine(Vector3 a, Vector3 b) { }
@@ -299,10 +260,7 @@ namespace UnityEngine
             this.width = width; this.height = height; this.format = format;
             _pixels = new Color[width * height];
         }
-        public Color GetPixel(int x, int y) { return _pixels[y * width + x]; }
-        public void SetPixel(int x, int y, Color c) { _pixels[y * width + x] = c; }
         public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
-        public void SetPixels(Color[] c) { _pixels = (Color[])c.Clone(); }
         public void Apply() { }
         /// <summary>Reads the size of a PNG; the pixels stay blank.</summary>
         public bool LoadImage(byte[] data)

@@ -15,7 +15,6 @@ namespace UnityEngine
         readonly int _id = ++_nextId;
         public string name { get; set; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return _id; }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -34,7 +33,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, null); }
         public static void Destroy(Object obj) { Engine.Destroy(obj, 0); }
         public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);
@@ -60,7 +58,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideAndDontSave = 13 }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane }
 
     public class ScriptableObject : Object
     {
@@ -181,12 +178,6 @@ namespace UnityEngine
         }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.Objects.Where(g => !g._destroyed && g.activeInHierarchy && g.tag == tag).ToArray(); }
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString(), typeof(MeshRenderer));
-            go.AddComponent<BoxCollider>();
-            return go;
-        }
     }
 
     public class Component : Object
@@ -245,7 +236,6 @@ namespace UnityEngine
         internal bool _awoken, _started;
         internal readonly List<Coroutine> _routines = new List<Coroutine>();
         internal readonly List<Engine.Invocation> _invokes = new List<Engine.Invocation>();
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public Coroutine StartCoroutine(string method) { return StartCoroutine(method, null); }
@@ -263,13 +253,11 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (Coroutine c in _routines.ToArray()) c.Stop(); }
 
         public void Invoke(string method, float time) { _invokes.Add(new Engine.Invocation { method = method, time = Time.time + time, repeat = -1 }); }
-        public void InvokeRepeating(string method, float time, float repeatRate) { _invokes.Add(new Engine.Invocation { method = method, time = Time.time + time, repeat = repeatRate }); }
         public void CancelInvoke() { _invokes.Clear(); }
         public void CancelInvoke(string method) { _invokes.RemoveAll(i => i.method == method); }
         public bool IsInvoking(string method) { return _invokes.Any(i => i.method == method); }
         public bool IsInvoking() { return _invokes.Count > 0; }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 
     /// <summary>Finds and calls messages (Awake, Update, SendMessage targets…) by name, private ones included.</summary>
@@ -304,9 +292,7 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
     [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
     [AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string name) { } }

@@ -57,7 +57,7 @@ namespace UnityEngine
     public class CharacterController : Collider
     {
         public Vector3 center = Vector3.zero;
-        public float height = 2, radius = 0.5f, stepOffset = 0.3f, slopeLimit = 45;
+        public float height = 2, radius = 0.5f, stepOffset = 0.3f;
         public CollisionFlags collisionFlags { get; private set; }
         public bool isGrounded { get { return (collisionFlags & CollisionFlags.Below) != 0; } }
         public Vector3 velocity { get; private set; }
@@ -120,12 +120,9 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity, angularVelocity;
+        public Vector3 velocity;
         public bool useGravity = true, isKinematic;
-        public float mass = 1, drag, angularDrag;
-        public RigidbodyConstraints constraints;
-        public void AddForce(Vector3 force) { velocity += force / mass; }
-        public void Sleep() { velocity = Vector3.zero; }
+                public RigidbodyConstraints constraints;
     }
 
     public struct ContactPoint
