@@ -41,16 +41,39 @@ public class PowerUpTests
 	}
 
 	[Fact]
-	public void InvincibilityTurnsACrashIntoARespawn()
+	public void InvincibilityTurnsACrashIntoARespawnThatEndsTheMagnet()
 	{
 		using (var game = new Game(setup: g => g.OnlyChunks("PowerUps", "JumpObstacle")))
 		{
-			game.Play("tap", "wait 1", "swipe right");
+			MagnetController magnet = Object.FindObjectOfType<MagnetController>();
+			game.Play("tap");
+			game.RunTo(46f);
+			game.Play("swipe right");
 			game.RunTo(56f);
 			Assert.True(game.Player.Invencible);
+			Assert.True(magnet.enabled);
 			game.RunTo(100f);
 			Assert.Equal("Game", game.State);
 			Assert.Equal(3, game.Player.Lifes);
+			Assert.False(magnet.enabled);
+			Assert.True(game.Player.Invencible);
+		}
+	}
+
+	[Fact]
+	public void SuperJumpJumpsHigherAndMultiJumpJumpsAgainInTheAir()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("Specials", "CoinLine")))
+		{
+			game.Play("tap");
+			game.RunTo(42f);
+			game.Play("swipe left");
+			game.RunTo(51f);
+			game.Play("swipe up", "wait 0.3");
+			float first = game.Player.transform.position.y;
+			Assert.True(first > 2.5f);
+			game.Play("swipe up", "wait 0.3");
+			Assert.True(game.Player.transform.position.y > first + 1f);
 		}
 	}
 
