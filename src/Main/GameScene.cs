@@ -155,6 +155,7 @@ public static class GameScene
 			Build.Set(Pause, "_scoreLabel", Label(Pause.transform, "PauseScore"), "_coinsLabel", Label(Pause.transform, "PauseCoins"),
 				"_bestScoreLabel", Label(Pause.transform, "PauseBestScore"));
 			Button(Pause.transform, "ResumeButton", runner, "TogglePause");
+			Build.Add<UIKeyButtonMessage>(Pause.gameObject, "target", runner.gameObject, "functionName", "TogglePause");
 			Button(Pause.transform, "PauseHomeButton", runner, "Home");
 			Button(Pause.transform, "PauseRestartButton", runner, "Restart");
 
@@ -301,6 +302,7 @@ public static class GameScene
 			GameObject flash = Build.Go("Flash", t);
 			flash.SetActive(false);
 			Button(t, "PauseButton", runner, "TogglePause");
+			Build.Add<UIKeyButtonMessage>(hud.gameObject, "target", runner.gameObject, "functionName", "TogglePause");
 			return Build.Set(hud, "_scoreDigits", Build.Add<SplitDigitUILabel>(score, "_digits", digits), "_coinsLabel", Label(t, "Coins"), "_lifesLabel", Label(t, "Lifes"),
 				"_multiplierLabel", Label(t, "Multiplier"), "_missionLabel", mission.GetComponent<UILabel>(), "_countDownLabel", countDown.GetComponent<UILabel>(),
 				"_screenFlash", flash, "_nextFriend", Frame(t, "NextFriend"), "_timerBoxes", boxes,

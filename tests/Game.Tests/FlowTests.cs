@@ -25,6 +25,10 @@ public class FlowTests
 
 			game.Play("pause", "resume", "wait 1");
 			Assert.Equal("Pause", game.State);
+			game.Play("key escape", "wait 4");
+			Assert.Equal("Game", game.State);
+			game.Play("key escape", "wait 0.5");
+			Assert.Equal("Pause", game.State);
 			Assert.Empty(game.Errors);
 		}
 	}
