@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// The missions of one set, with their progress.
 /// </summary>
-public class MissionSet : ISaveable
+public class MissionSet
 {
 	private readonly List<IMission> _missions = new List<IMission>();
 
@@ -19,16 +19,4 @@ public class MissionSet : ISaveable
 	public IList<IMission> Missions { get { return _missions; } }
 
 	public bool IsAllCompleted { get { return _missions.TrueForAll(mission => mission.IsCompleted); } }
-
-	public void Save(SaveObject saveObject, SaveDocument document)
-	{
-		for (int i = 0; i < _missions.Count; i++)
-			_missions[i].Save(document.GetObject(Data.name + ".Mission" + i), document);
-	}
-
-	public void Load(SaveObject saveObject, SaveDocument document)
-	{
-		for (int i = 0; i < _missions.Count; i++)
-			_missions[i].Load(document.GetObject(Data.name + ".Mission" + i), document);
-	}
 }

@@ -146,8 +146,9 @@ public class PlayerProfile : ISaveable
 		SaveObject characters = document.GetObject("Characters");
 		foreach (CharacterData character in _characters)
 			characters[character.name] = (IsCharacterOwned(character) ? 1 : 0) + (IsCharacterEquipped(character) ? 2 : 0);
-		for (int i = 0; i < _missionSets.Count; i++)
-			_missionSets[i].Save(document.GetObject("MissionSet" + i), document);
+		foreach (MissionSet set in _missionSets)
+			for (int i = 0; i < set.Missions.Count; i++)
+				set.Missions[i].Save(document.GetObject(set.Data.name + ".Mission" + i), document);
 	}
 
 	public void Load(SaveObject saveObject, SaveDocument document)
@@ -172,7 +173,8 @@ public class PlayerProfile : ISaveable
 			if ((characters[character.name] & 2) != 0)
 				_equippedCharacter = character;
 		}
-		for (int i = 0; i < _missionSets.Count; i++)
-			_missionSets[i].Load(document.GetObject("MissionSet" + i), document);
+		foreach (MissionSet set in _missionSets)
+			for (int i = 0; i < set.Missions.Count; i++)
+				set.Missions[i].Load(document.GetObject(set.Data.name + ".Mission" + i), document);
 	}
 }
