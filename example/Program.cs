@@ -8,8 +8,6 @@ using UnityEngine;
 
 public static class Program
 {
-	const float Frame = 1f / 30f;
-
 	public static int Main(string[] args)
 	{
 		using (var servers = new GameServers())
