@@ -126,7 +126,7 @@ public class UICamera : MonoBehaviour
 /// <summary>Plays forward or in reverse over its duration, then sends callWhenFinished to its eventReceiver.</summary>
 public class UITweener : MonoBehaviour
 {
-    public float duration = 0.3f, delay;
+    public float duration = 0.3f;
     public GameObject eventReceiver;
     public string callWhenFinished;
     public Action<UITweener> onFinished;

@@ -22,7 +22,6 @@ namespace UnityEngine
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
         /// <summary>Set by Application.Quit: the host stops.</summary>
         public static bool QuitRequested { get; set; }
-        public static string LoadedLevel { get; private set; }
 
         /// <summary>Forgets every object, the clock and the input; PlayerPrefs are read again from their file.</summary>
         public static void Reset()
@@ -31,7 +30,7 @@ namespace UnityEngine
             foreach (GameObject go in Objects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
             Objects.Clear(); Routines.Clear(); _destroyQueue.Clear(); Physics.Colliders.Clear();
             Time.Reset(); Input.Clear(); PlayerPrefs.Reload();
-            QuitRequested = false; _pendingLevel = null; LoadedLevel = null; _suspend = 0;
+            QuitRequested = false; _pendingLevel = null; _suspend = 0;
         }
 
         public static void LoadLevel(string name)
@@ -39,7 +38,6 @@ namespace UnityEngine
             if (!Scenes.ContainsKey(name)) throw new ArgumentException("Scene '" + name + "' is not registered");
             if (_inFrame) { _pendingLevel = name; return; }
             foreach (GameObject go in Objects.Where(g => g.transform.parent == null && !g._keep).ToArray()) DestroyNow(go);
-            LoadedLevel = name;
             var before = new HashSet<GameObject>(Objects);
             Suspend(true);
             try { Scenes[name](); }

@@ -177,8 +177,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool loop;
-        public float duration = 1;
         public void Play() { isPlaying = true; }
         public void Play(bool withChildren) { foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) p.isPlaying = true; }
         public void Stop() { isPlaying = false; }

@@ -21,8 +21,7 @@ public class SoundTests
 			Assert.Null(Music());
 			game.Play("click ResumeButton", "wait 4");
 			Assert.NotNull(Music());
-			for (int i = 0; i < 600 && game.State == "Game"; i++)
-				game.Host.Wait(1f / 30f);
+			game.RunUntilCrash(600);
 			game.Play("wait 1");
 			Assert.InRange(Music().volume, 0.01f, 0.4f);
 			game.Play("wait 1.5");

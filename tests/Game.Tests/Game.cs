@@ -73,11 +73,17 @@ public class Game : IDisposable
 		Data.Sequences.Add(endless);
 	}
 
+	/// <summary>Lets the run go on until it ends (or the frames run out).</summary>
+	public void RunUntilCrash(int frames = 3000)
+	{
+		for (int frame = 0; frame < frames && State == "Game"; frame++)
+			Host.Wait(1f / 30f);
+	}
+
 	/// <summary>Runs until the player crashes, declines the revive and waits for the results.</summary>
 	public void CrashAndContinue()
 	{
-		for (int frame = 0; frame < 3000 && State == "Game"; frame++)
-			Host.Wait(1f / 30f);
+		RunUntilCrash();
 		Play("wait 2.5", "click ReviveContinueButton", "wait 1.5");
 	}
 

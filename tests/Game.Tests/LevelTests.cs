@@ -76,8 +76,7 @@ public class LevelTests
 			game.RunTo(40f);
 			Transform cart = Object.FindObjectsOfType<Moveable>().OrderBy(m => m.transform.position.z).First().transform;
 			Assert.True(cart.position.z > 75f);
-			for (int i = 0; i < 300 && game.State == "Game"; i++)
-				game.Host.Wait(1f / 30f);
+			game.RunUntilCrash(300);
 			Assert.Equal("Revive", game.State);
 			Assert.InRange(game.Player.transform.position.z, 65f, 71f);
 		}

@@ -152,8 +152,7 @@ public class MisteryBoxTests
 			game.Play("tap");
 			game.RunTo(50f);
 			game.Play("swipe left");
-			for (int i = 0; i < 600 && game.State == "Game"; i++)
-				game.Host.Wait(1f / 30f);
+			game.RunUntilCrash(600);
 			Assert.Equal(2, game.Player.CollectedMisteryBoxes);
 			game.Play("wait 2.5", "click ReviveContinueButton", "wait 1");
 			Assert.True(game.Active("MisteryBoxUI"));

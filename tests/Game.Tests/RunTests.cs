@@ -81,8 +81,7 @@ public class EndOfRunTests
 {
 	static void CrashAndWait(Game game)
 	{
-		for (int i = 0; i < 600 && game.State == "Game"; i++)
-			game.Host.Wait(1f / 30f);
+		game.RunUntilCrash(600);
 		game.Play("wait 2.5");
 	}
 
