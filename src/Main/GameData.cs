@@ -98,8 +98,8 @@ public class GameData
 		StoreItemData headStart = Item<StoreItemPowerUp>("HeadStart", powerUps, 1500, "_powerUp", UltraSpeed, "_quantity", 1);
 		StoreItemData multiplier = Item<StoreItemPowerUp>("ScoreMultiplierPack", powerUps, 1000, "_powerUp", ScoreMultiplier, "_quantity", 1);
 		StoreItemData invencible = Item<StoreItemPowerUp>("InvenciblePack", powerUps, 800, "_powerUp", Invencible, "_quantity", 3);
-		RevivePacks.Add(Item<StoreItemRevive>("Revive", powerUps, 500, "_quantity", 1));
-		RevivePacks.Add(Item<StoreItemRevive>("RevivePack", powerUps, 2000, "_quantity", 5));
+		RevivePacks.Add(Iap(Item<StoreItemRevive>("Revive", powerUps, 0, "_quantity", 1), "com.example.ninjarun.revive1"));
+		RevivePacks.Add(Iap(Item<StoreItemRevive>("RevivePack", powerUps, 0, "_quantity", 5), "com.example.ninjarun.revive5"));
 		MysteryBoxItem = Item<StoreItemMysteryBox>("MysteryBox", extras, 1200);
 		StoreItemData doubleCoins = Item<StoreItemDoubleCoins>("DoubleCoins", extras, 10000);
 		StoreItemData skip = Item<StoreItemSkipMission>("SkipMission", extras, 0, "_missionSetIndex", 1);
@@ -242,16 +242,12 @@ public class GameData
 	}
 
 	/// <summary>
-	/// A tutorial obstacle: instead of a crash, touching it sends the player back to try again.
+	/// A tutorial obstacle, solid like the others: instead of a crash, touching it sends the player back to try again.
 	/// </summary>
-	private LevelChunk TutorialChunk(string name, float bottom, float height, float width, float coinLane)
+	private LevelChunk TutorialChunk(string name, string obstacle, float bottom, float height, float width, float coinLane)
 	{
-		return Chunk(name, 40f, Coins(coinLane, 5f, 35f), parent =>
-		{
-			BoxCollider box = Build.Box(parent, "PlayAgainTrigger", Lane - width / 2f + 1.5f, bottom + height / 2f, 25f, width, height, 1f, true);
-			box.gameObject.layer = 2;
-			Build.Add<PlayAgainChunkTrigger>(box.gameObject);
-		});
+		return Chunk(name, 40f, Coins(coinLane, 5f, 35f),
+			parent => Build.Add<PlayAgainChunkTrigger>(Build.Box(parent, obstacle, Lane - width / 2f + 1.5f, bottom + height / 2f, 25f, width, height, 1f).gameObject));
 	}
 
 	private static LevelChunkSequence.Block Block(string name, int repetitions, params LevelChunk[] chunks)
@@ -270,7 +266,7 @@ public class GameData
 		FlyingChunks.Add(Chunk("Flying", 60f, Coins(0f, 3f, 57f, 20f), Coins(-Lane, 3f, 30f, 20f), Coins(Lane, 30f, 57f, 20f)));
 
 		LevelChunk coins = Chunk("CoinLine", 40f, Coins(0f, 5f, 35f));
-		LevelChunk jump = Chunk("JumpObstacle", 40f, Obstacle("JumpPlatform", 0f, 20f, 0f, 1f, 10f), Coins(-Lane, 5f, 35f));
+		LevelChunk jump = Chunk("JumpObstacle", 40f, Obstacle("JumpBar", 0f, 20f, 0f, 1f, 10f), Coins(-Lane, 5f, 35f));
 		LevelChunk slide = Chunk("SlideObstacle", 40f, Obstacle("SlideBar", 0f, 20f, 1.4f, 3f, 10f), Coins(Lane, 5f, 35f));
 		LevelChunk dodge = Chunk("DodgeObstacle", 40f, Obstacle("Wall", 0f, 25f, 0f, 4f, 2.8f, 6f), Obstacle("Wall", Lane, 25f, 0f, 4f, 2.8f, 6f), Coins(-Lane, 10f, 35f));
 		LevelChunk barrels = Chunk("Barrels", 40f, Barrel(0f, 25f), Barrel(-Lane, 30f), Coins(Lane, 5f, 35f));
@@ -278,15 +274,15 @@ public class GameData
 		LevelChunk specials = Chunk("Specials", 40f, PowerUpItem(MultiJump, 0f, 10f), PowerUpItem(ExtraJumpSpeed, -Lane, 20f), PowerUpItem(UltraSpeed, Lane, 30f), MisteryBox(0f, 30f));
 		LevelChunk boxes = Chunk("MisteryBoxes", 40f, MisteryBox(0f, 15f), MisteryBox(-Lane, 30f), Coins(Lane, 5f, 35f));
 		LevelChunk moving = Chunk("MovingObstacle", 60f, Moving(0f, 40f), Coins(-Lane, 5f, 55f));
-		LevelChunk jumpPath = Chunk("JumpPathCoins", 40f, Obstacle("JumpPlatform", 0f, 20f, 0f, 1f, 10f), JumpPath(0f, 15f));
+		LevelChunk jumpPath = Chunk("JumpPathCoins", 40f, Obstacle("JumpBar", 0f, 20f, 0f, 1f, 10f), JumpPath(0f, 15f));
 		LevelChunk speedUp = Chunk("SpeedUp", 40f, Trigger<MaxSpeedTrigger>("MaxSpeedTrigger", 20f, "_speedIncrease", 1f), Coins(0f, 5f, 35f));
 		LevelChunk autoSpeed = Chunk("AutoSpeed", 40f, Trigger<AutoMaxSpeedTrigger>("AutoMaxSpeedTrigger", 20f, "_autoMaxSpeed", true), Coins(-Lane, 5f, 35f));
 		LevelChunk curve = Chunk("Curve", 40f, Trigger<CurvatureAnimationTrigger>("CurveTrigger", 10f, "_clip", Build.Clip("CurveLeft", 2f)), Coins(Lane, 5f, 35f));
 
 		Sequences.Add(Build.Asset<LevelChunkSequence>("Tutorial", "_blocks", new List<LevelChunkSequence.Block>
 		{
-			Block("Start", 1, coins), Block("Jump", 1, TutorialChunk("TutorialJump", 0f, 1f, 10f, -Lane)),
-			Block("Slide", 1, TutorialChunk("TutorialSlide", 1.4f, 3f, 10f, Lane)), Block("Dodge", 1, TutorialChunk("TutorialDodge", 0f, 4f, 6f, -Lane))
+			Block("Start", 1, coins), Block("Jump", 1, TutorialChunk("TutorialJump", "JumpBar", 0f, 1f, 10f, -Lane)),
+			Block("Slide", 1, TutorialChunk("TutorialSlide", "SlideBar", 1.4f, 3f, 10f, Lane)), Block("Dodge", 1, TutorialChunk("TutorialDodge", "Wall", 0f, 4f, 6f, -Lane))
 		}));
 		Sequences.Add(Build.Asset<LevelChunkSequence>("Endless", "_blocks", new List<LevelChunkSequence.Block>
 		{

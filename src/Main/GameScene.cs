@@ -35,7 +35,7 @@ public static class GameScene
 		Build.Set(thrower, "_origin", Build.Go("Origin", thrower.transform, 0f, 1f, 1f).transform);
 		MovementController movement = Build.Add<MovementController>(player, "_inputController", input, "_projectileThrower", thrower,
 			"_collectPowerUpEffect", powerUpEffect, "_collectCoinEffect", coinEffect, "_powerUpFeedbackParent", feedbackParent, "_powerUpFXParent", feedbackParent,
-			"_invencibleSpawnEffect", spawnEffect, "_strafeAcceleration", 200f, "_maxStrafeSpeed", 15f, "_autoMaxSpeedCurve", Build.Curve(0f, 24f, 60f, 30f), "_playAgainChunkCurve", Build.Curve(0f, 0f, 1f, 1f));
+			"_invencibleSpawnEffect", spawnEffect, "_strafeAcceleration", 200f, "_maxStrafeSpeed", 15f, "_autoMaxSpeedCurve", Build.Curve(0f, 1f, 5f, 1.25f), "_playAgainChunkCurve", Build.Curve(0f, 0f, 1f, 1f));
 		Build.Add<AnimationController>(player);
 		Build.Add<BotAIController>(player, "_movementController", movement, "_inputInterface", input, "_enabled", false);
 

@@ -45,6 +45,19 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void ARunLeftBeforeTheTutorialsEndShowsTheTutorialAgain()
+	{
+		using (var game = new Game())
+		{
+			game.Play("tap");
+			game.RunTo(45f);
+			game.Play("click PauseButton", "click PauseHomeButton", "wait 2", "tap");
+			Assert.False(game.Profile.TutorialDone);
+			Assert.Contains("TutorialJump", Chunks(game));
+		}
+	}
+
+	[Fact]
 	public void SpeedTriggersRaiseTheMaxSpeed()
 	{
 		using (var game = new Game(setup: g => g.OnlyChunks("SpeedUp")))
@@ -53,6 +66,19 @@ public class LevelTests
 			game.Play("tap");
 			game.RunTo(100f);
 			Assert.Equal(maxSpeed + 2f, game.Player.MaxSpeed, 2);
+		}
+	}
+
+	[Fact]
+	public void TheAutoMaxSpeedStartsAtTheMaxSpeedAndRisesSlowly()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("AutoSpeed")))
+		{
+			float maxSpeed = game.Player.MaxSpeed;
+			game.Play("tap");
+			game.RunTo(100f);
+			Assert.True(game.Player.AutoMaxSpeed);
+			Assert.InRange(game.Player.MaxSpeed, maxSpeed, maxSpeed + 0.5f);
 		}
 	}
 

@@ -20,7 +20,7 @@ public class MissionTests
 			game.CrashAndContinue();
 			Assert.True(game.Active("MissionCompleted"));
 
-			game.Play("click EndStoreButton", "wait 1", "click BuyButton in Revive");
+			game.Play("click EndStoreButton", "wait 1", "click BuyButton in Magnet");
 			Assert.True(Mission(game, 0).IsCompleted);
 			Assert.False(Mission(game, 1).IsCompleted);
 			Assert.Equal("MissionSet1", game.Profile.CurrentMissionSet.Data.name);
@@ -33,7 +33,7 @@ public class MissionTests
 		using (var game = new Game(setup: g => g.OnlyChunks("PowerUps", "CoinLine")))
 		{
 			game.Profile.SoftCurrency = 500;
-			game.Play("click HomeStoreButton", "wait 1", "click BuyButton in Revive", "click StoreBackButton", "wait 1", "tap", "wait 1");
+			game.Play("click HomeStoreButton", "wait 1", "click BuyButton in Magnet", "click StoreBackButton", "wait 1", "tap", "wait 1");
 			game.RunTo(50f);
 			game.Play("swipe left");
 			game.RunTo(57f);

@@ -115,6 +115,23 @@ public class EndOfRunTests
 			Assert.Empty(game.Errors);
 		}
 	}
+
+	[Fact]
+	public void WithNoReviveLeftTheReviveButtonGoesToBillingNotToTheCoins()
+	{
+		using (var game = new Game(setup: g => g.OnlyChunks("JumpObstacle")))
+		{
+			game.Profile.SoftCurrency = 600;
+			game.Play("tap");
+			CrashAndWait(game);
+			game.Play("click ReviveButton", "wait 0.5");
+			Assert.Contains("Billing: purchase com.example.ninjarun.revive1 -> cancelled", game.Log);
+			Assert.Equal("Revive", game.State);
+			Assert.Equal(600, game.Profile.SoftCurrency);
+			game.Play("click ReviveContinueButton", "wait 1.5");
+			Assert.Equal("0", game.Find<UILabel>("EndCoins").text);
+		}
+	}
 }
 
 public class JumpTests

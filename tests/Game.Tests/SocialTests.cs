@@ -29,6 +29,8 @@ public class SocialTests
 			game.Play("click FacebookLoginButton", "wait 1");
 			Assert.True(RunnerSocialManager.Instance.IsAuthenticated());
 			Assert.Equal(coins + 1000, game.Profile.SoftCurrency);
+			game.Play("tap", "wait 0.5");
+			Assert.Equal("0", game.Find<UILabel>("Coins").text);
 			Assert.Empty(game.Errors);
 		}
 	}

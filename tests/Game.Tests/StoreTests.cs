@@ -76,19 +76,17 @@ public class StoreTests
 			Assert.Equal(48500 - 15500, game.Profile.SoftCurrency);
 			Assert.Null(Host.Find("BuyButton", "Magnet"));
 
-			game.Play("click BuyButton in Revive x5", "click BuyButton in Jumper", "click BuyButton in Double coins", "click BuyButton in Skip mission");
-			Assert.Equal(5, game.Profile.ExtralLifes);
+			game.Play("click BuyButton in Jumper", "click BuyButton in Double coins", "click BuyButton in Skip mission");
 			Assert.True(game.Profile.IsCharacterOwned(game.Data.Characters[1]));
 			Assert.True(game.Profile.DoubleCoins);
 			Assert.True(game.Profile.CurrentMissionSet.Missions[1].IsCompleted);
-			Assert.Equal(33000 - 2000 - 3000 - 10000 - 500, game.Profile.SoftCurrency);
+			Assert.Equal(33000 - 3000 - 10000 - 500, game.Profile.SoftCurrency);
 
 			game.Play("click BuyButton in Mystery box", "wait 0.5");
 			Assert.True(game.Active("MisteryBoxUI"));
-			Assert.Equal(33000 - 15500 - 1200, game.Profile.SoftCurrency);
+			Assert.Equal(33000 - 13500 - 1200, game.Profile.SoftCurrency);
 
 			game.Restart();
-			Assert.Equal(5, game.Profile.ExtralLifes);
 			Assert.True(game.Profile.DoubleCoins);
 			Assert.True(game.Profile.CurrentMissionSet.Missions[1].IsCompleted);
 			Assert.Empty(game.Errors);

@@ -1074,7 +1074,7 @@ public class RunnerController : Singleton<RunnerController>
             _missionsController.OnSpentCoins(-added);
         }
 
-        if (CurrentScreen != ScreenState.ShopHome && CurrentScreen != ScreenState.ShopResult)
+        if (CurrentScreen != ScreenState.ShopHome && CurrentScreen != ScreenState.ShopResult && CurrentScreen != ScreenState.Home)
         {
             _coins += added;
             _hudUIController.OnCoinsChanged(_coins);

@@ -55,6 +55,7 @@ public class LevelController : MonoBehaviour
     private IEnumerator<LevelChunk> _allChunks;
 
     private Chunk _currentChunk = null;
+    private Chunk _lastTutorialChunk = null;
     
     private IUnityObjectManager _objManager;
     private GameObjectPool _chunkObjectPool;
@@ -218,6 +219,10 @@ public class LevelController : MonoBehaviour
             }
         });
         _currentChunk = playerChunk;
+        if (_lastTutorialChunk != null && _currentChunk.Parent == _lastTutorialChunk)
+        {
+            RunnerApp.Instance.PlayerProfile.TutorialDone = true;
+        }
         
         float currentChunkAbsoluteEnd = _currentChunk.LevelChunk.transform.position.z + _currentChunk.LevelChunk.LocalBounds.min.z;
         float distToCurrentChunkEnd = Mathf.Abs(playerPos.z - currentChunkAbsoluteEnd);
@@ -244,6 +249,10 @@ public class LevelController : MonoBehaviour
                 }
             }
             AdvanceChunkSequence(longestChunk);
+            if (_lastTutorialChunk == null && !SkipFirstSequence && _chunkSequenceEnumerator.Current != _chunkSequences[0])
+            {
+                _lastTutorialChunk = chunk.Children[0];
+            }
         }
 
         if (chunk.Children != null)
@@ -347,8 +356,6 @@ public class LevelController : MonoBehaviour
         {
             if (!_chunkSequenceBlockEnumerator.MoveNext())
             {
-                if (RunnerApp.Instance != null)
-                    RunnerApp.Instance.PlayerProfile.TutorialDone = true;
                 MoveNextChunkSequence();
                 MoveNextChunkSequenceBlock();
                 break;
