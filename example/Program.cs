@@ -29,6 +29,7 @@ public static class Program
 				if (line.Trim().Length > 0 && !line.TrimStart().StartsWith("#"))
 					Console.WriteLine(host.Run(line.Trim()));
 			}
+			Engine.Quit();
 		}
 		return 0;
 	}

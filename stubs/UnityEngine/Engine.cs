@@ -78,6 +78,13 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Live()) if (b.isActiveAndEnabled) Messages.Send(b, message, value);
         }
 
+        /// <summary>The app ends, as the player ends it: OnApplicationQuit to every live behaviour, then PlayerPrefs written.</summary>
+        public static void Quit()
+        {
+            Broadcast("OnApplicationQuit", null);
+            PlayerPrefs.Save();
+        }
+
         static List<MonoBehaviour> Live()
         {
             var list = new List<MonoBehaviour>();

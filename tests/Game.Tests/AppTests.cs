@@ -143,4 +143,20 @@ public class ExitTests
 			Assert.True(Engine.QuitRequested);
 		}
 	}
+
+	[Fact]
+	public void WhatThePlayerEarnedIsSavedAtQuitAndInTheBackground()
+	{
+		using (var game = new Game("{\"id\":\"1001\",\"name\":\"Player\",\"friends\":[]}"))
+		{
+			game.Play("click FacebookLoginButton", "wait 1");
+			game.Restart();
+			Assert.Equal(1000, game.Profile.SoftCurrency);
+			game.Play("tap", "wait 5", "pause");
+			int coins = game.Profile.SoftCurrency;
+			game.Start();
+			Assert.True(coins > 1000);
+			Assert.Equal(coins, game.Profile.SoftCurrency);
+		}
+	}
 }

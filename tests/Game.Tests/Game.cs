@@ -97,6 +97,7 @@ public class Game : IDisposable
 	/// <summary>Quits and launches the game again over the same save folder.</summary>
 	public void Restart()
 	{
+		Engine.Quit();
 		Start();
 	}
 

@@ -56,6 +56,17 @@ public class RunnerApp : Singleton<RunnerApp>
 		PlayerPrefs.Save();
 	}
 
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+			SaveGame();
+	}
+
+	private void OnApplicationQuit()
+	{
+		SaveGame();
+	}
+
 	public int GetSessionCount()
 	{
 		return PlayerPrefs.GetInt(SessionCountSaveKey, 0);
