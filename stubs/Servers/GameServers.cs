@@ -1,5 +1,6 @@
 // Stand-in for the game's servers, which are not rebuilt: one loopback HTTP server for the remote config file
-// (config_android.json, kept beside this file) and the ranking API that GameRanking calls (best scores kept in memory).
+// (config_android.json, kept beside this file) and the ranking API that GameRanking calls. The best scores are kept in a
+// JSON file, {"facebookId": score, …}: RUNNER_SCORES_FILE, or scores.json beside prefs.json; read at start, written on each submit.
 //   GET /ninjakidrun/config_android.json
 //   GET /api/v1/submit?facebookId=ID&score=N   -> {"ok":true}
 //   GET /api/v1/scores?facebookIds=ID,ID       -> [{"facebookId":"ID","score":N}], best first
@@ -18,6 +19,7 @@ public sealed class GameServers : IDisposable
     readonly HttpListener _listener = new HttpListener();
     readonly ConcurrentDictionary<string, int> _scores = new ConcurrentDictionary<string, int>();
     readonly string _configFile;
+    readonly string _scoresFile;
 
     public int Port { get; private set; }
 
@@ -27,6 +29,11 @@ public sealed class GameServers : IDisposable
     public GameServers(string configFile = null)
     {
         _configFile = configFile ?? Path.Combine(AppContext.BaseDirectory, "Servers", "config_android.json");
+        _scoresFile = Environment.GetEnvironmentVariable("RUNNER_SCORES_FILE");
+        if (string.IsNullOrEmpty(_scoresFile))
+            _scoresFile = Path.Combine(UnityEngine.Application.persistentDataPath, "scores.json");
+        if (File.Exists(_scoresFile))
+            _scores = JsonSerializer.Deserialize<ConcurrentDictionary<string, int>>(File.ReadAllText(_scoresFile));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         Port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -35,9 +42,6 @@ public sealed class GameServers : IDisposable
         _listener.Start();
         Task.Run(Serve);
     }
-
-    /// <summary>A best score the server already holds (a friend's, say).</summary>
-    public void SetScore(string facebookId, int score) { _scores[facebookId] = score; }
 
     async Task Serve()
     {
@@ -60,6 +64,8 @@ public sealed class GameServers : IDisposable
         else if (path == "/api/v1/submit" && query["facebookId"] != null && int.TryParse(query["score"], out int score))
         {
             _scores.AddOrUpdate(query["facebookId"], score, (id, old) => Math.Max(old, score));
+            lock (_scores)
+                File.WriteAllText(_scoresFile, JsonSerializer.Serialize(_scores));
             Reply(context, 200, "{\"ok\":true}");
         }
         else if (path == "/api/v1/scores")

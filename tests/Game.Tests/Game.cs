@@ -7,24 +7,26 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Starts the game as the example does, with its own save folder, and plays it with the example's commands.
+/// Starts the game as the example does, with its own save folder and servers' stand-in, and plays it with the example's commands.
 /// </summary>
 public class Game : IDisposable
 {
-	static readonly GameServers Servers = new GameServers();
-
+	public readonly GameServers Server;
 	public readonly Host Host = new Host();
 	public readonly List<string> Log = new List<string>();
 	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "runner-tests", Guid.NewGuid().ToString("N"));
 
 	readonly Action<Game> _setup;
 
-	/// <summary>setup runs once the Main scene is loaded, before the Game scene starts.</summary>
-	public Game(string facebookAccount = null, bool start = true, Action<Game> setup = null)
+	/// <summary>setup runs once the Main scene is loaded, before the Game scene starts; scores is the ranking server's file.</summary>
+	public Game(string facebookAccount = null, bool start = true, Action<Game> setup = null, string scores = null)
 	{
 		Directory.CreateDirectory(DataDir);
 		Environment.SetEnvironmentVariable("RUNNER_DATA_DIR", DataDir);
-		Environment.SetEnvironmentVariable("RUNNER_HOST_MAP", Servers.HostMap);
+		if (scores != null)
+			File.WriteAllText(Path.Combine(DataDir, "scores.json"), scores);
+		Server = new GameServers();
+		Environment.SetEnvironmentVariable("RUNNER_HOST_MAP", Server.HostMap);
 		string account = null;
 		if (facebookAccount != null)
 		{
@@ -37,8 +39,6 @@ public class Game : IDisposable
 		if (start)
 			Start();
 	}
-
-	public static GameServers Server { get { return Servers; } }
 
 	public RunnerController Runner { get { return RunnerController.Instance; } }
 	public MovementController Player { get { return RunnerController.Instance.MovementController; } }
@@ -138,6 +138,7 @@ public class Game : IDisposable
 	{
 		Debug.Logged -= OnLog;
 		Engine.Reset();
+		Server.Dispose();
 		try { Directory.Delete(DataDir, true); } catch (IOException) { }
 	}
 }

@@ -38,7 +38,7 @@ public class SocialTests
 
 public class LeaderboardTests
 {
-	/// <summary>The stand-in account: the player (id), with Ana (id + 1) and Bo (id + 2) as friends; the server keeps scores between tests.</summary>
+	/// <summary>The stand-in account: the player (id), with Ana (id + 1) and Bo (id + 2) as friends.</summary>
 	static string Account(int id)
 	{
 		return "{\"id\":\"" + id + "\",\"name\":\"Player\",\"friends\":[{\"id\":\"" + (id + 1) + "\",\"name\":\"Ana\"},{\"id\":\"" + (id + 2)
@@ -47,11 +47,11 @@ public class LeaderboardTests
 
 	static string Label(Game game, string name) { return game.Find<UILabel>(name).text; }
 
-	static int OnlineScore(string id)
+	static int OnlineScore(GameServers server, string id)
 	{
 		using (var client = new System.Net.Http.HttpClient())
 		{
-			string json = client.GetStringAsync("http://127.0.0.1:" + Game.Server.Port + "/api/v1/scores?facebookIds=" + id).Result;
+			string json = client.GetStringAsync("http://127.0.0.1:" + server.Port + "/api/v1/scores?facebookIds=" + id).Result;
 			var list = (System.Collections.Generic.List<object>)Facebook.MiniJSON.Json.Deserialize(json);
 			return list.Count == 0 ? -1 : System.Convert.ToInt32(((System.Collections.Generic.Dictionary<string, object>)list[0])["score"]);
 		}
@@ -60,9 +60,7 @@ public class LeaderboardTests
 	[Fact]
 	public void FriendsScoresLoadIntoTheRankingTheHudAndTheResultsAndANewBestIsReported()
 	{
-		Game.Server.SetScore("3002", 500);
-		Game.Server.SetScore("3003", 30);
-		using (var game = new Game(Account(3001), setup: g => g.OnlyChunks("JumpObstacle")))
+		using (var game = new Game(Account(3001), setup: g => g.OnlyChunks("JumpObstacle"), scores: "{\"3002\":500,\"3003\":30}"))
 		{
 			game.Play("click FacebookLoginButton", "wait 1", "click RankingButton", "wait 0.5");
 			Assert.Equal("Ana", Label(game, "LeaderboardRow1Name"));
@@ -71,12 +69,17 @@ public class LeaderboardTests
 			Assert.Equal("Player", Label(game, "LeaderboardRow3Name"));
 			game.Play("click LeaderboardCloseButton", "tap", "wait 2");
 			Assert.Equal("Bo", Label(game, "NextFriendName"));
+			game.Play("wait 2");
+			Assert.Equal("Ana", Label(game, "NextFriendName"));
 			game.CrashAndContinue();
 			int score = game.Profile.Score;
 			Assert.True(score > 30);
 			Assert.Equal("Player", Label(game, "EndFriendsRow2Name"));
 			Assert.Equal(score.ToString(), Label(game, "EndFriendsRow2Score"));
-			Assert.Equal(score, OnlineScore("3001"));
+			Assert.Equal(new[] { "1", "2", "3" }, new[] { 1, 2, 3 }.Select(row => Label(game, "EndFriendsRow" + row + "Rank")));
+			Assert.Equal(score, OnlineScore(game.Server, "3001"));
+			using (var restarted = new GameServers())
+				Assert.Equal(score, OnlineScore(restarted, "3001"));
 			Assert.Empty(game.Errors);
 		}
 	}
@@ -84,8 +87,7 @@ public class LeaderboardTests
 	[Fact]
 	public void AScoreConflictOffersToKeepTheOnlineOrTheLocalBest()
 	{
-		Game.Server.SetScore("5001", 300);
-		using (var game = new Game(Account(5001)))
+		using (var game = new Game(Account(5001), scores: "{\"5001\":300}"))
 		{
 			game.Profile.Score = 100;
 			game.Play("click FacebookLoginButton", "wait 1");
@@ -94,12 +96,12 @@ public class LeaderboardTests
 			Assert.Equal(300, game.Profile.Score);
 			Assert.Equal("300", Label(game, "BestScore"));
 		}
-		using (var game = new Game(Account(5001)))
+		using (var game = new Game(Account(5001), scores: "{\"5001\":300}"))
 		{
 			game.Profile.Score = 700;
 			game.Play("click FacebookLoginButton", "wait 1", "click PopupRightButton", "wait 1");
 			Assert.Equal(700, game.Profile.Score);
-			Assert.Equal(700, OnlineScore("5001"));
+			Assert.Equal(700, OnlineScore(game.Server, "5001"));
 		}
 	}
 

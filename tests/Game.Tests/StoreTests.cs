@@ -180,16 +180,18 @@ public class StoreFlowTests
 	{
 		using (var game = new Game(setup: g => g.OnlyChunks("JumpObstacle")))
 		{
+			game.Profile.SoftCurrency = 600;
 			game.Play("tap");
 			game.CrashAndContinue();
 			Assert.Equal("Result", game.State);
 			Assert.True(AdNetwork.BannerVisible);
-			game.Play("click EndStoreButton", "wait 1");
+			game.Play("click EndStoreButton", "wait 1", "click BuyButton in Magnet");
 			Assert.Equal("ShopResult", game.State);
 			Assert.False(AdNetwork.BannerVisible);
 			game.Play("click StoreBackButton", "wait 1");
 			Assert.Equal("Result", game.State);
 			Assert.True(game.Active("EndUI"));
+			Assert.Equal(game.Profile.SoftCurrency.ToString(), game.Find<UILabel>("EndTotalCoins").text);
 			game.Play("click UpgradesButton", "wait 1");
 			Assert.Equal("ShopResult", game.State);
 			Assert.Empty(game.Errors);
@@ -217,7 +219,8 @@ public class StoreFlowTests
 		{
 			PlayerPrefs.SetInt("RateMeSaveKey", 1);
 			game.Profile.SoftCurrency = 2000;
-			game.Play("tap");
+			Assert.Equal("Start flying: a head start for a special price", game.Find<UILabel>("OfferDescription").text);
+			game.Play("click OfferCloseButton", "tap");
 			for (int run = 1; run <= 3; run++)
 			{
 				game.CrashAndContinue();
@@ -230,7 +233,10 @@ public class StoreFlowTests
 			game.Play("click OfferBuyButton", "wait 0.5");
 			Assert.Equal(1, game.Profile.GetPowerUpQuantity(game.Data.UltraSpeed));
 			Assert.Equal(500, game.Profile.SoftCurrency);
+			Assert.Equal("500", game.Find<UILabel>("EndTotalCoins").text);
 			Assert.Empty(game.Errors);
+			game.Restart();
+			Assert.False(game.Active("OfferUI"));
 		}
 	}
 }

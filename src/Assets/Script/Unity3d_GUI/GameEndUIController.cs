@@ -28,6 +28,24 @@ public class GameEndUIController : MonoBehaviour
 		ShowFriendsList();
 	}
 
+	private void OnEnable()
+	{
+		UpdateCurrencyIndicator();
+		if (Singleton<RunnerApp>.Instance != null)
+			Singleton<RunnerApp>.Instance.PlayerProfile.EventSoftCurrencyChanged += OnSoftCurrencyChanged;
+	}
+
+	private void OnDisable()
+	{
+		if (Singleton<RunnerApp>.Instance != null)
+			Singleton<RunnerApp>.Instance.PlayerProfile.EventSoftCurrencyChanged -= OnSoftCurrencyChanged;
+	}
+
+	private void OnSoftCurrencyChanged(int total, int delta)
+	{
+		UpdateCurrencyIndicator();
+	}
+
 	private void ShowButtons()
 	{
 		_buttons.SetActive(true);

@@ -25,6 +25,7 @@ public class GameHudUIController : MonoBehaviour
 	private bool _buttonOneEnabled;
 	private bool _buttonTwoEnabled;
 	private bool _buttonFixedEnabled;
+	private UserProfile _shownFriend;
 
 	public void Init(int lifes, int maxLifes)
 	{
@@ -48,6 +49,8 @@ public class GameHudUIController : MonoBehaviour
 
 	public void OnScoreChanged(int score)
 	{
+		if (_shownFriend != null && score >= _shownFriend.Score.value)
+			ShowNextFriendScore(score);
 		for (int i = _scoreDigits.DigitLength - 1; i >= 0; i--, score /= 10)
 			_scoreDigits.Set(i, score % 10);
 	}
@@ -134,6 +137,7 @@ public class GameHudUIController : MonoBehaviour
 	{
 		RunnerSocialManager social = Singleton<RunnerSocialManager>.Instance;
 		UserProfile friend = social != null && social.PlayerProfile != null ? social.FindNextRankedFriend(myScore) : null;
+		_shownFriend = friend;
 		_nextFriend.gameObject.SetActive(friend != null);
 		if (friend != null)
 			_nextFriend.ShowFriend(friend);

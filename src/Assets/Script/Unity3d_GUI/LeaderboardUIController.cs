@@ -38,6 +38,7 @@ public class LeaderboardUIController : MonoBehaviour
 			if (i >= ranking.Count)
 				continue;
 			_frames[i].SetBgColor(ranking[i] == social.PlayerProfile ? _playerColor : _friendColor);
+			((FacebookPlatform.FBScore)ranking[i].Score).SetRank(i + 1);
 			_frames[i].ShowFriend(ranking[i]);
 		}
 	}

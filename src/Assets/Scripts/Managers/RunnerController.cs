@@ -675,6 +675,7 @@ public class RunnerController : Singleton<RunnerController>
 
     IEnumerator TapToStart()
     {
+        ShowHomeOffer();
         yield return new WaitForSeconds(1.5f);
         _canStart = true;
         _gameStartUIController.Init(GetSocialLoginPrize());
