@@ -40,6 +40,12 @@ public class Host
 {
 	const float Frame = 1f / 30f;
 	static readonly Vector3 Center = new Vector3(240f, 400f, 0f);
+	static readonly List<string> Sounds = new List<string>();
+
+	static Host()
+	{
+		AudioSource.Played += source => { if (!source.loop) Sounds.Add(source.clip.name); };
+	}
 
 	public void Wait(float seconds)
 	{
@@ -138,7 +144,8 @@ public class Host
 		return best;
 	}
 
-	/// <summary>The active labels with their text, the screen state, and the player.</summary>
+	/// <summary>The active labels with their text, timer boxes and checkboxes, the music, the effect sounds played since the
+	/// last call, the screen state, and the player.</summary>
 	public static string Screen()
 	{
 		var lines = new List<string>();
@@ -147,8 +154,16 @@ public class Host
 				lines.Add("  " + label.name + ": " + label.text.Replace("\n", " "));
 		foreach (SplitDigitUILabel digits in UnityEngine.Object.FindObjectsOfType<SplitDigitUILabel>())
 			lines.Add("  " + digits.name + ": " + string.Concat(digits.GetComponentsInChildren<UILabel>().Select(l => l.text)));
+		foreach (PowerUpTimerBox box in UnityEngine.Object.FindObjectsOfType<PowerUpTimerBox>())
+			lines.Add(string.Format("  {0}: {1} {2}% left", box.name, ((TimeBasedPowerUp)typeof(PowerUpTimerBox).GetField("_currentPowerUp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box)).name,
+				Math.Round(box.GetProgress() * 100f)));
+		foreach (UICheckbox checkbox in UnityEngine.Object.FindObjectsOfType<UICheckbox>())
+			lines.Add("  " + checkbox.name + ": " + (checkbox.isChecked ? "on" : "off"));
 		if (SoundManager.Instance != null)
 			lines.Add("music " + (SoundManager.Instance.IsPlayingBGM() ? "on" : "off"));
+		if (Sounds.Count > 0)
+			lines.Add("sounds " + string.Join(", ", Sounds.GroupBy(s => s).Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.Key)));
+		Sounds.Clear();
 		RunnerController runner = RunnerController.Instance;
 		if (runner != null)
 		{

@@ -161,7 +161,9 @@ namespace UnityEngine
             get { return _start >= 0 && _pausedAt < 0 && clip != null && (loop || Time.time - _start < clip.length / Math.Max(pitch, 0.01f)); }
         }
         public float time { get { return _start < 0 ? 0 : Time.time - _start; } set { _start = Time.time - value; } }
-        public void Play() { _start = Time.time; _pausedAt = -1; }
+        /// <summary>For the host, which has no speakers: told of every sound started.</summary>
+        public static event Action<AudioSource> Played;
+        public void Play() { _start = Time.time; _pausedAt = -1; if (Played != null) Played(this); }
         public void Stop() { _start = -1; _pausedAt = -1; }
         public void Pause() { if (_start >= 0 && _pausedAt < 0) _pausedAt = Time.time; }
         public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1); }

@@ -42,6 +42,7 @@ public class SettingsTests
 			Assert.Equal(RunnerApp.BuildNumber, game.Find<UILabel>("BuildNumber").text);
 			Assert.False(game.Active("FacebookLogoutButton"));
 			game.Play("click MusicCheckbox", "click SfxCheckbox");
+			Assert.Contains("MusicCheckbox: off", game.Screen);
 			Assert.False(SoundManager.Instance.IsPlayingBGM());
 			Assert.False(SoundManager.Instance.EnableSFX);
 			game.Play("click SettingsCloseButton", "wait 0.5");

@@ -17,7 +17,9 @@ public class PowerUpTests
 			Assert.True(magnet.enabled);
 			Assert.True(SoundManager.Instance.IsPlaying(game.Data.Magnet.StartSound));
 			PowerUpTimerBox box = game.Find<PowerUpTimerBox>("PowerUpTimer0");
-			Assert.NotNull(box);
+			string screen = game.Screen;
+			Assert.Contains("PowerUpTimer0: Magnet ", screen);
+			Assert.Contains("PowerUpStart", screen);
 			game.Play("swipe left", "wait 1");
 			float progress = box.GetProgress();
 			int pickups = 0;
@@ -74,6 +76,25 @@ public class PowerUpTests
 			Assert.True(first > 2.5f);
 			game.Play("swipe up", "wait 0.3");
 			Assert.True(game.Player.transform.position.y > first + 1f);
+		}
+	}
+
+	[Fact]
+	public void ADoubleJumpCharacterKeepsItsDoubleJumpWhenTheMultiJumpEnds()
+	{
+		using (var game = new Game(setup: g =>
+		{
+			g.OnlyChunks("Specials", "CoinLine");
+			g.Profile.SetCharacterOwned(g.Data.Characters[1], true);
+			g.Profile.SetCharacterEquipped(g.Data.Characters[1], true);
+		}))
+		{
+			game.Play("tap");
+			game.RunTo(42f);
+			Assert.Contains(Object.FindObjectsOfType<PowerUpTimerBox>(), box => box.IsProcessingPowerUp(game.Data.MultiJump));
+			game.Play("wait 12");
+			Assert.DoesNotContain(Object.FindObjectsOfType<PowerUpTimerBox>(), box => box.IsProcessingPowerUp(game.Data.MultiJump));
+			Assert.Equal(2, game.Player.MaxJumps);
 		}
 	}
 

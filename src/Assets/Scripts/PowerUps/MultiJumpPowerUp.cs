@@ -7,6 +7,8 @@ public class MultiJumpPowerUp : TimeBasedPowerUp
 {
 	[SerializeField]
 	private int _jumpCount = 2;
+
+	private int _jumpsBefore;
 	
 	/// <summary>
 	/// Start the effect 
@@ -14,6 +16,7 @@ public class MultiJumpPowerUp : TimeBasedPowerUp
 	/// <param name="controller">Movement controller applying the effect</param>
 	public override void StartEffect(MovementController controller)
 	{
+		_jumpsBefore = controller.MaxJumps;
 		controller.MaxJumps = _jumpCount;
 	}
 
@@ -23,6 +26,6 @@ public class MultiJumpPowerUp : TimeBasedPowerUp
 	/// <param name="controller">Movement controller applying the effect</param>
 	public override void EndEffect(MovementController controller)
 	{
-		controller.MaxJumps = 1;
+		controller.MaxJumps = _jumpsBefore;
 	}
 }
