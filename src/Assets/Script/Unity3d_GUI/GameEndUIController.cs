@@ -20,7 +20,6 @@ public class GameEndUIController : MonoBehaviour
 		_coinsLabel.text = coins.ToString();
 		if (Singleton<RunnerApp>.Instance != null)
 			_bestScoreLabel.text = Singleton<RunnerApp>.Instance.PlayerProfile.Score.ToString();
-		UpdateCurrencyIndicator();
 		_missionCompletedMark.SetActive(missionCompleted);
 		_continueButton.SetActive(showContinueButton);
 		_buttons.SetActive(false);
