@@ -74,6 +74,8 @@ public class Host
 				Touch(Center, Center + directions[words[1]] * 200f);
 				break;
 			case "click":
+				if (words.Length < 2)
+					return "click <name> [in <text>]";
 				GameObject target = Find(words.Skip(1).TakeWhile(w => w != "in").FirstOrDefault(), string.Join(" ", words.SkipWhile(w => w != "in").Skip(1)));
 				if (target == null)
 					return "nothing active is called " + command.Substring(6);

@@ -92,6 +92,8 @@ public class CharacterCamera : MonoBehaviour
 
     private float _dumpFactor;
 
+    private float _dumpVelocity;
+
     private float _pixelTopLimit;
 
     private float _pixelBottomLimit;
@@ -196,8 +198,7 @@ public class CharacterCamera : MonoBehaviour
                         _dumpFactor = 0f;
                     }
                     float smoothTime = 0.1f;
-                    float currentVelocity = 0f;
-                    _dumpFactor = Mathf.SmoothDamp(_dumpFactor, target, ref currentVelocity, smoothTime);
+                    _dumpFactor = Mathf.SmoothDamp(_dumpFactor, target, ref _dumpVelocity, smoothTime);
                     float num = Mathf.Lerp(base.transform.position.x, _targetPosition.x, GameTime.DeltaTime * _followSmoothTrack);
                     float num2 = Mathf.Lerp(base.transform.position.y, _targetPosition.y, GameTime.DeltaTime * _dumpFactor);
                     base.transform.position = new Vector3(num, num2, _targetPosition.z);

@@ -21,6 +21,9 @@ public class SoundTests
 			Assert.Null(Music());
 			game.Play("click ResumeButton", "wait 4");
 			Assert.NotNull(Music());
+			SoundManager.Instance.PauseBGM();
+			SoundManager.Instance.ResumeBGM(0.5f);
+			Assert.True(SoundManager.Instance.IsPlayingBGM());
 			game.RunUntilCrash(600);
 			game.Play("wait 1");
 			Assert.InRange(Music().volume, 0.01f, 0.4f);

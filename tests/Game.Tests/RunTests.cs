@@ -21,6 +21,9 @@ public class RunTests
 			Assert.True(game.Player.GetComponent<CharacterController>().height < 2f);
 			game.Play("wait 1.5");
 			Assert.Equal(2f, game.Player.GetComponent<CharacterController>().height);
+			Build.Set(game.Player, "_trackCount", 5);
+			game.Play("swipe left", "wait 0.5", "swipe left", "wait 0.5", "swipe left", "wait 0.5");
+			Assert.Equal(-6f, X(game), 2);
 			Assert.Empty(game.Errors);
 		}
 	}

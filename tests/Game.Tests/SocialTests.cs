@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 public class SocialTests
@@ -80,6 +81,15 @@ public class LeaderboardTests
 			Assert.Equal(score, OnlineScore(game.Server, "3001"));
 			using (var restarted = new GameServers())
 				Assert.Equal(score, OnlineScore(restarted, "3001"));
+
+			ILeaderboard page = Social.CreateLeaderboard();
+			page.range = new Range(1, 1);
+			bool? loaded = null, reported = null;
+			page.LoadScores(success => loaded = success);
+			Social.ReportScore(10, page.id, success => reported = success);
+			game.Play("wait 1");
+			Assert.Equal(new bool?[] { true, false, false }, new bool?[] { loaded, page.loading, reported });
+			Assert.Equal("3001 2", string.Join(",", page.scores.Select(s => s.userID + " " + s.rank)));
 			Assert.Empty(game.Errors);
 		}
 	}

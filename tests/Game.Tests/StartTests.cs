@@ -10,6 +10,7 @@ public class StartTests
 			Assert.Equal("Home", game.State);
 			Assert.True(game.Active("TapToStart"));
 			Assert.True(SoundManager.Instance.IsPlayingBGM());
+			Assert.Equal("click <name> [in <text>]", game.Host.Run("click"));
 			game.Play("tap", "wait 2");
 			Assert.Equal("Game", game.State);
 			Assert.True(game.Active("HUD"));

@@ -31,11 +31,16 @@ public class CurvatureController : Singleton<CurvatureController> {
 	private Vector3 _lastSourcePosition;
 	
 	private void OnEnable() {
-		_lastSourcePosition = _curveSourceTransform.position;
+		if (_curveSourceTransform != null) {
+			_lastSourcePosition = _curveSourceTransform.position;
+		}
 	}
 	
 	void Update() {
 		float delta;
+		if (_curveSourceTransform == null || Time.deltaTime == 0f) {
+			return;
+		}
 
 		Vector3 sourcePosition = _curveSourceTransform.position;
 		delta = Mathf.Abs(sourcePosition.z - _lastSourcePosition.z);

@@ -6,7 +6,7 @@ public class PlayerPathSpawner : MonoBehaviour, IPoolable
 {
 	[SerializeField] GameObject _prefab;
 	[SerializeField, Range(0, 10)] float _extraJumpSpeed;
-	[SerializeField, Range(0.01f, 10)] float _spacing;
+	[SerializeField, Range(0.01f, 10)] float _spacing = 3;
 	[SerializeField, Range(0, 10)] float _duration;
 	[SerializeField, Range(0.01f, 100)] float _maxDistance;
 	[SerializeField, Range(0, 100)] int _maxCount;
@@ -23,7 +23,6 @@ public class PlayerPathSpawner : MonoBehaviour, IPoolable
 	void Awake()
 	{
 		_instances = new List<GameObject>();
-		_spacing = 3;
 		if (_extraJumpSpeed == 0)
 			_duration = 0;
 	}

@@ -16,11 +16,13 @@ public class ServerFileLoader : MonoBehaviour
 
 	private IEnumerator Load(string url)
 	{
-		WWW www = new WWW(url);
-		yield return www;
-		if (www.error != null)
-			Debug.LogWarning("ServerFileLoader: " + url + " " + www.error);
-		if (EventFileLoaded != null)
-			EventFileLoaded(www.error == null, www.error == null ? www.text : null);
+		using (WWW www = new WWW(url))
+		{
+			yield return www;
+			if (www.error != null)
+				Debug.LogWarning("ServerFileLoader: " + url + " " + www.error);
+			if (EventFileLoaded != null)
+				EventFileLoaded(www.error == null, www.error == null ? www.text : null);
+		}
 	}
 }

@@ -84,6 +84,8 @@ public class OfferItemUIController : MonoBehaviour
 		}
 		else if(_storeItem.NeedFriends)
 		{
+			_priceLabel.gameObject.SetActive(false);
+			_coinSprite.gameObject.SetActive(false);
 			_buyButton.gameObject.SetActive(false);
 			_freeButton.gameObject.SetActive(true);
 		}

@@ -172,6 +172,8 @@ public class FacebookPlatform : ISocialPlatform
 				}
 				callback( success );
 			});
+		} else {
+			callback(false);
 		}
     }
 
@@ -269,11 +271,13 @@ public class FacebookPlatform : ISocialPlatform
         _localUser.LoadFriends((bool success) =>
         {
             if (!success) {
+                fbBoard.SetLoading(false);
                 callback(false);
                 return;
             }
             
             _gameRanking.QueryFacebookUserList( GetMeAndFriendsId(), ( GameRanking.User[] users ) => {
+                fbBoard.SetLoading(false);
                 if (( users == null ) || ( users.Length == 0 )) {
                     callback(false);
                     return;
@@ -281,7 +285,6 @@ public class FacebookPlatform : ISocialPlatform
                 string[] userFilter = fbBoard.GetFilterUserIds();
                 Range range = fbBoard.range;
                 List<FBScore> scores = new List<FBScore>(users.Length);
-                int offset = 0;
                 foreach (var user in users) {
                     string userId = user.FacebookId;
                     int score = user.Score;
@@ -289,9 +292,6 @@ public class FacebookPlatform : ISocialPlatform
                         if (Array.IndexOf(userFilter, userId) == -1) {
                             continue;
                         }
-                    }
-                    if (offset++ < range.from) {
-                        continue;
                     }
                     FBScore fbScore = new FBScore(this, userId, /* ranking */ 0, score);
                     fbScore.leaderboardID = fbBoard.id;
@@ -307,6 +307,8 @@ public class FacebookPlatform : ISocialPlatform
                 foreach (FBScore score in scores) {
                     score.SetRank(ranking++);
                 }
+                int offset = Math.Min(range.from, scores.Count);
+                scores = scores.GetRange(offset, range.count > 0 ? Math.Min(range.count, scores.Count - offset) : scores.Count - offset);
                 if (_localUserScore == null) {
                     // Not in the rank yet
                     _localUserScore = new FBScore(this, _localUser.id, ranking, 0L);

@@ -69,7 +69,7 @@ public class RunnerSocialManager : SocialManager<RunnerSocialManager>
                     if ( String.IsNullOrEmpty( result.Error ) ) {
                         Dictionary<string, object> dict = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
                         IList to = null;
-                        if (dict.ContainsKey("to")) {
+                        if (dict != null && dict.ContainsKey("to")) {
                             to = dict["to"] as IList;
                         }
                         if (to != null) {

@@ -219,7 +219,7 @@ public class LevelController : MonoBehaviour
             }
         });
         _currentChunk = playerChunk;
-        if (_lastTutorialChunk != null && _currentChunk.Parent == _lastTutorialChunk)
+        if (_lastTutorialChunk != null && _currentChunk.Parent == _lastTutorialChunk && RunnerApp.Instance != null)
         {
             RunnerApp.Instance.PlayerProfile.TutorialDone = true;
         }
@@ -669,8 +669,8 @@ public class LevelController : MonoBehaviour
                 toChunk.EnableAllColliders();
 
                 fromChunk.Parent = toChunk;
-                fromChunk.LevelChunk.transform.position = toChunk.LevelChunk.Connectors[i].position;
-                fromChunk.LevelChunk.transform.rotation = toChunk.LevelChunk.Connectors[i].rotation;
+                fromChunk.LevelChunk.transform.position = toChunk.LevelChunk.Connectors[0].position;
+                fromChunk.LevelChunk.transform.rotation = toChunk.LevelChunk.Connectors[0].rotation;
                 fromChunk.AdjustChildrenTransforms();
 
                 Children[i] = toChunk;

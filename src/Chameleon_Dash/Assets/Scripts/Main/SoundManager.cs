@@ -148,7 +148,11 @@ public class SoundManager : Manager<SoundManager>
         {
             if (_state == BGMState.Paused)
             {
-                if(_enableBGM) _bgmSource.Play();
+                if(_enableBGM)
+                {
+                    _bgmSource.Play();
+                    _state = BGMState.Playing;
+                }
             }
             else
             {
@@ -269,9 +273,9 @@ public class SoundManager : Manager<SoundManager>
 		AudioClip audioToStop = audioData.Clip;
 		for (int i = 0; i < _sfxChannelsNumber; i++)
 		{
-			if(_sfxChannel[i].clip == audioToStop)
+			if(_sfxChannel[i].clip == audioToStop && _sfxChannel[i].isPlaying)
 			{
-				return _sfxChannel[i].isPlaying;
+				return true;
 			}
 		}
 		return false;

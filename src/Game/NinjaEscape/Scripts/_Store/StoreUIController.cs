@@ -525,7 +525,7 @@ public class StoreUIController : MonoBehaviour
 
         foreach (StoreItemSoftCurrency pack in _currencyOfferPacks)
         {
-            if (pack.Amount > coinsNeeded)
+            if (pack.Amount >= coinsNeeded)
             {
                 return pack;
             }

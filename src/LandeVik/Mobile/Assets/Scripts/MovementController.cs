@@ -674,7 +674,7 @@ public class MovementController : MonoBehaviour
 	private bool CanStrafe(RunnerEnums.Direction direction)
 	{
 		int newTrackIndex = direction == RunnerEnums.Direction.Left ? _currentTrackIndex - 1 : _currentTrackIndex + 1;
-		return Mathf.Abs(newTrackIndex) < _trackCount-1;
+		return Mathf.Abs(newTrackIndex) <= MaxTrackIndex;
 	}
 	
 	public void StrafeLeft()

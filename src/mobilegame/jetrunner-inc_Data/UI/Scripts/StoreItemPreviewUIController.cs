@@ -9,10 +9,9 @@ public class StoreItemPreviewUIController : MonoBehaviour
 	
 	public void Show(StoreItemData item)
 	{
+		Destroy(_itemInstance);
 		if (item is StoreItemCharacter)
         {
-            Destroy(_itemInstance);
-			
             StoreItemCharacter storeItemCharacter = item as StoreItemCharacter;
             _itemInstance = Instantiate(storeItemCharacter.Character.CharacterUIPrefab) as GameObject;
             _itemInstance.transform.parent = _itemPreviewAnchor;

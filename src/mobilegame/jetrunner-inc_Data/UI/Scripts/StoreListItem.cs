@@ -85,13 +85,14 @@ public class StoreListItem : MonoBehaviour
 		
         var profile = Singleton<RunnerApp>.Instance.PlayerProfile;
 
+        _itemData = itemData;
         if (!itemData.GetVisible(profile))
         {
             gameObject.SetActive(false);
             return;
         }
 
-        _itemData = itemData;
+        gameObject.SetActive(true);
         _itemTitle.text = Localization.Localize(itemData.GetTitle(profile));
         _itemDescription.text = Localization.Localize(itemData.GetDescription(profile));
         if (previewList && itemData.Preview)
