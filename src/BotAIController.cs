@@ -41,8 +41,8 @@ public class BotAIController : MonoBehaviour
     {
         _posibleMoves = new List<RunnerEnums.Direction>();
         GenerateNewRandomTime();
-        _movementController.EventStrafeFinish += new System.Action<bool>(OnStrafeFinish);
-        _movementController.EventStrafeStart += new System.Action<RunnerEnums.Direction, bool>(OnStrafeStart);
+        _movementController.EventStrafeFinish += OnStrafeFinish;
+        _movementController.EventStrafeStart += OnStrafeStart;
     }
 
     private void Update()
@@ -80,30 +80,29 @@ public class BotAIController : MonoBehaviour
 
     private void CheckForBoards(List<RunnerEnums.Direction> posibleMoves)
     {
-        float num = _sensorDistance;
-        Vector3 vector = _movementController.gameObject.collider.bounds.center + Vector3.up * _topSensorOffset;
-        Vector3 vector2 = _movementController.gameObject.collider.bounds.center + Vector3.up * _baseSensorOffset;
-        Debug.DrawRay(vector, Vector3.forward * num, Color.magenta);
-        Debug.DrawRay(vector2, Vector3.forward * num, Color.yellow);
-        bool flag = false;
-        bool flag2 = false;
+        Vector3 topSensor = _movementController.gameObject.collider.bounds.center + Vector3.up * _topSensorOffset;
+        Vector3 baseSensor = _movementController.gameObject.collider.bounds.center + Vector3.up * _baseSensorOffset;
+        Debug.DrawRay(topSensor, Vector3.forward * _sensorDistance, Color.magenta);
+        Debug.DrawRay(baseSensor, Vector3.forward * _sensorDistance, Color.yellow);
+        bool topBlocked = false;
+        bool baseBlocked = false;
         RaycastHit hitInfo;
-        if (Physics.Raycast(vector, Vector3.forward, out hitInfo, num, RunnerUtil.BotCollisionMask))
+        if (Physics.Raycast(topSensor, Vector3.forward, out hitInfo, _sensorDistance, RunnerUtil.BotCollisionMask))
         {
-            flag = IsOrtogonal(Vector3.forward, hitInfo.normal);
+            topBlocked = IsOrtogonal(Vector3.forward, hitInfo.normal);
         }
-        if (Physics.Raycast(vector2, Vector3.forward, out hitInfo, num, RunnerUtil.BotCollisionMask))
+        if (Physics.Raycast(baseSensor, Vector3.forward, out hitInfo, _sensorDistance, RunnerUtil.BotCollisionMask))
         {
             if (!hitInfo.collider.gameObject.name.Contains("JumpPlatform"))
             {
-                flag2 = IsOrtogonal(Vector3.forward, hitInfo.normal);
+                baseBlocked = IsOrtogonal(Vector3.forward, hitInfo.normal);
             }
             if (hitInfo.collider.gameObject.name.Contains("Vase") || hitInfo.collider.gameObject.name.Contains("Barrel"))
             {
                 _inputInterface.HandleTap(new Vector2(200f, 200f));
             }
         }
-        if (flag && flag2)
+        if (topBlocked && baseBlocked)
         {
             if (posibleMoves.Count == 0)
             {
@@ -113,16 +112,16 @@ public class BotAIController : MonoBehaviour
                 }
                 else
                 {
-                    ChangeTrack(posibleMoves, num);
+                    ChangeTrack(posibleMoves, _sensorDistance);
                 }
             }
         }
-        else if (flag)
+        else if (topBlocked)
         {
             posibleMoves.Clear();
             posibleMoves.Add(RunnerEnums.Direction.Down);
         }
-        else if (flag2)
+        else if (baseBlocked)
         {
             posibleMoves.Clear();
             posibleMoves.Add(RunnerEnums.Direction.Up);
@@ -141,8 +140,8 @@ public class BotAIController : MonoBehaviour
 
     private bool IsOrtogonal(Vector3 v1, Vector3 v2)
     {
-        float num = Vector3.Angle(v1, v2);
-        return num < 181f && num > 179f;
+        float angle = Vector3.Angle(v1, v2);
+        return angle < 181f && angle > 179f;
     }
 
     private bool HasLeftTrack(int currentTrack)
@@ -185,28 +184,28 @@ public class BotAIController : MonoBehaviour
 
     private void ChangeTrackSideCheck(List<RunnerEnums.Direction> posibleMoves, Vector3 origin, float distance, float sideOffset, RunnerEnums.Direction result)
     {
-        float hitDistance;
-        AiObstacleType aiObstacleType = CheckObstacle(origin, 0f, distance, out hitDistance);
-        float hitDistance2;
-        AiObstacleType aiObstacleType2 = CheckObstacle(origin, sideOffset, distance, out hitDistance2);
-        if (aiObstacleType == AiObstacleType.Wall && aiObstacleType2 == AiObstacleType.Wall)
+        float centerDistance;
+        AiObstacleType centerObstacle = CheckObstacle(origin, 0f, distance, out centerDistance);
+        float sideDistance;
+        AiObstacleType sideObstacle = CheckObstacle(origin, sideOffset, distance, out sideDistance);
+        if (centerObstacle == AiObstacleType.Wall && sideObstacle == AiObstacleType.Wall)
         {
-            if (Mathf.Approximately(hitDistance2, hitDistance))
+            if (Mathf.Approximately(sideDistance, centerDistance))
             {
                 posibleMoves.Add(result);
                 _decisionPending = true;
             }
-            else if (hitDistance2 > hitDistance)
+            else if (sideDistance > centerDistance)
             {
                 posibleMoves.Add(result);
             }
         }
-        else if (aiObstacleType == AiObstacleType.None && aiObstacleType2 == AiObstacleType.None)
+        else if (centerObstacle == AiObstacleType.None && sideObstacle == AiObstacleType.None)
         {
             posibleMoves.Add(result);
             posibleMoves.Add(RunnerEnums.Direction.None);
         }
-        else if (aiObstacleType != AiObstacleType.Ramp && aiObstacleType2 != AiObstacleType.Wall)
+        else if (centerObstacle != AiObstacleType.Ramp && sideObstacle != AiObstacleType.Wall)
         {
             posibleMoves.Add(result);
         }
@@ -215,19 +214,19 @@ public class BotAIController : MonoBehaviour
     private void ChangeTrack(List<RunnerEnums.Direction> posibleMoves, float distance)
     {
         Vector3 origin = new Vector3(_movementController.CurrentTrack * _movementController.TrackDistance, _movementController.gameObject.collider.bounds.center.y + _baseSensorOffset, _movementController.transform.position.z);
-        bool flag = HasLeftTrack(_movementController.CurrentTrack);
-        bool flag2 = HasRightTrack(_movementController.CurrentTrack);
-        if (flag && flag2)
+        bool hasLeftTrack = HasLeftTrack(_movementController.CurrentTrack);
+        bool hasRightTrack = HasRightTrack(_movementController.CurrentTrack);
+        if (hasLeftTrack && hasRightTrack)
         {
-            float hitDistance;
-            AiObstacleType aiObstacleType = CheckObstacle(origin, 0f, distance, out hitDistance);
-            float hitDistance2;
-            AiObstacleType aiObstacleType2 = CheckObstacle(origin, -_movementController.TrackDistance, distance, out hitDistance2);
-            float hitDistance3;
-            AiObstacleType aiObstacleType3 = CheckObstacle(origin, _movementController.TrackDistance, distance, out hitDistance3);
-            if (aiObstacleType != AiObstacleType.Ramp && aiObstacleType2 != AiObstacleType.Wall && aiObstacleType3 != AiObstacleType.Wall)
+            float centerDistance;
+            AiObstacleType centerObstacle = CheckObstacle(origin, 0f, distance, out centerDistance);
+            float leftDistance;
+            AiObstacleType leftObstacle = CheckObstacle(origin, -_movementController.TrackDistance, distance, out leftDistance);
+            float rightDistance;
+            AiObstacleType rightObstacle = CheckObstacle(origin, _movementController.TrackDistance, distance, out rightDistance);
+            if (centerObstacle != AiObstacleType.Ramp && leftObstacle != AiObstacleType.Wall && rightObstacle != AiObstacleType.Wall)
             {
-                if (aiObstacleType == AiObstacleType.None)
+                if (centerObstacle == AiObstacleType.None)
                 {
                     posibleMoves.Add(RunnerEnums.Direction.None);
                 }
@@ -241,18 +240,18 @@ public class BotAIController : MonoBehaviour
                 }
                 return;
             }
-            if (aiObstacleType != AiObstacleType.Ramp && aiObstacleType2 != AiObstacleType.Wall && aiObstacleType3 == AiObstacleType.Wall)
+            if (centerObstacle != AiObstacleType.Ramp && leftObstacle != AiObstacleType.Wall && rightObstacle == AiObstacleType.Wall)
             {
-                if (aiObstacleType == AiObstacleType.None)
+                if (centerObstacle == AiObstacleType.None)
                 {
                     posibleMoves.Add(RunnerEnums.Direction.None);
                 }
                 posibleMoves.Add(RunnerEnums.Direction.Left);
                 return;
             }
-            if (aiObstacleType != AiObstacleType.Ramp && aiObstacleType2 == AiObstacleType.Wall && aiObstacleType3 != AiObstacleType.Wall)
+            if (centerObstacle != AiObstacleType.Ramp && leftObstacle == AiObstacleType.Wall && rightObstacle != AiObstacleType.Wall)
             {
-                if (aiObstacleType == AiObstacleType.None)
+                if (centerObstacle == AiObstacleType.None)
                 {
                     posibleMoves.Add(RunnerEnums.Direction.None);
                 }
@@ -260,11 +259,11 @@ public class BotAIController : MonoBehaviour
                 return;
             }
         }
-        else if (flag && CanMoveLeft(origin))
+        else if (hasLeftTrack && CanMoveLeft(origin))
         {
             ChangeTrackSideCheck(posibleMoves, origin, distance, -_movementController.TrackDistance, RunnerEnums.Direction.Left);
         }
-        else if (flag2 && CanMoveRight(origin))
+        else if (hasRightTrack && CanMoveRight(origin))
         {
             ChangeTrackSideCheck(posibleMoves, origin, distance, _movementController.TrackDistance, RunnerEnums.Direction.Right);
         }
