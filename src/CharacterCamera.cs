@@ -90,9 +90,9 @@ public class CharacterCamera : MonoBehaviour
 
     private Vector3 _shakeEyeOffset;
 
-    private float _dumpFactor;
+    private float _dampFactor;
 
-    private float _dumpVelocity;
+    private float _dampVelocity;
 
     private float _pixelTopLimit;
 
@@ -184,8 +184,7 @@ public class CharacterCamera : MonoBehaviour
                     UpdateShake();
                     CalculateFollowTarget();
                     float target = 0f;
-                    bool flag = _previousTargetPosition.y < _targetPosition.y && Mathf.Abs(_targetPosition.y - _previousTargetPosition.y) > 0.01f;
-                    if (flag)
+                    if (_previousTargetPosition.y < _targetPosition.y && Mathf.Abs(_targetPosition.y - _previousTargetPosition.y) > 0.01f)
                     {
                         target = 8f;
                     }
@@ -195,13 +194,13 @@ public class CharacterCamera : MonoBehaviour
                     }
                     else
                     {
-                        _dumpFactor = 0f;
+                        _dampFactor = 0f;
                     }
                     float smoothTime = 0.1f;
-                    _dumpFactor = Mathf.SmoothDamp(_dumpFactor, target, ref _dumpVelocity, smoothTime);
-                    float num = Mathf.Lerp(base.transform.position.x, _targetPosition.x, GameTime.DeltaTime * _followSmoothTrack);
-                    float num2 = Mathf.Lerp(base.transform.position.y, _targetPosition.y, GameTime.DeltaTime * _dumpFactor);
-                    base.transform.position = new Vector3(num, num2, _targetPosition.z);
+                    _dampFactor = Mathf.SmoothDamp(_dampFactor, target, ref _dampVelocity, smoothTime);
+                    float x = Mathf.Lerp(base.transform.position.x, _targetPosition.x, GameTime.DeltaTime * _followSmoothTrack);
+                    float y = Mathf.Lerp(base.transform.position.y, _targetPosition.y, GameTime.DeltaTime * _dampFactor);
+                    base.transform.position = new Vector3(x, y, _targetPosition.z);
                     LimitCamera();
                     _previousTargetPosition = _targetPosition;
                     break;
@@ -216,19 +215,19 @@ public class CharacterCamera : MonoBehaviour
             return;
         }
         float z = Vector3.Distance(base.transform.position, _target.position);
-        Vector3 vector = Camera.main.WorldToScreenPoint(_target.position);
-        float num = Mathf.Clamp(vector.y, 0f, Camera.main.pixelHeight);
-        if (num > _pixelTopLimit)
+        Vector3 targetScreenPoint = Camera.main.WorldToScreenPoint(_target.position);
+        float targetScreenY = Mathf.Clamp(targetScreenPoint.y, 0f, Camera.main.pixelHeight);
+        if (targetScreenY > _pixelTopLimit)
         {
-            Vector3 vector2 = base.camera.ScreenToWorldPoint(new Vector3(0f, _pixelTopLimit, z));
-            Vector3 vector3 = base.camera.ScreenToWorldPoint(new Vector3(0f, num, z));
-            base.transform.Translate(0f, vector3.y - vector2.y, 0f);
+            Vector3 topLimitPoint = base.camera.ScreenToWorldPoint(new Vector3(0f, _pixelTopLimit, z));
+            Vector3 targetPoint = base.camera.ScreenToWorldPoint(new Vector3(0f, targetScreenY, z));
+            base.transform.Translate(0f, targetPoint.y - topLimitPoint.y, 0f);
         }
-        else if (num < _pixelBottomLimit)
+        else if (targetScreenY < _pixelBottomLimit)
         {
-            Vector3 vector4 = base.camera.ScreenToWorldPoint(new Vector3(0f, _pixelBottomLimit, z));
-            Vector3 vector5 = base.camera.ScreenToWorldPoint(new Vector3(0f, num, z));
-            base.transform.Translate(0f, vector5.y - vector4.y, 0f);
+            Vector3 bottomLimitPoint = base.camera.ScreenToWorldPoint(new Vector3(0f, _pixelBottomLimit, z));
+            Vector3 targetPoint = base.camera.ScreenToWorldPoint(new Vector3(0f, targetScreenY, z));
+            base.transform.Translate(0f, targetPoint.y - bottomLimitPoint.y, 0f);
         }
     }
 
@@ -247,7 +246,7 @@ public class CharacterCamera : MonoBehaviour
         }
         _currentDistance = Mathf.Lerp(_currentDistance, _targetDistance, GameTime.DeltaTime * 5f);
         _targetPosition = origin - _target.forward * _currentDistance + base.transform.up * _height + _shakeEyeOffset;
-        _targetPosition.x = Mathf.Clamp(_targetPosition.x, 0f - _xLimit, _xLimit);
+        _targetPosition.x = Mathf.Clamp(_targetPosition.x, -_xLimit, _xLimit);
         if (calculateEye)
         {
             _targetEye = origin + _target.up * _focusUpOffset + _target.forward * _focusForwardOffset;
@@ -339,19 +338,19 @@ public class CharacterCamera : MonoBehaviour
     {
         _shakeAnimX = new AnimationCurve();
         _shakeAnimY = new AnimationCurve();
-        float num = Time.time;
-        _shakeAnimX.AddKey(num, 0f);
-        _shakeAnimY.AddKey(num, 0f);
+        float time = Time.time;
+        _shakeAnimX.AddKey(time, 0f);
+        _shakeAnimY.AddKey(time, 0f);
         for (int i = 0; i < _shakeDensity; i++)
         {
-            num += _shakeMaxIntensity;
-            Vector2 vector = UnityEngine.Random.insideUnitCircle * _shakeMaxForce;
-            _shakeAnimX.AddKey(num, vector.x);
-            _shakeAnimY.AddKey(num, vector.y);
+            time += _shakeMaxIntensity;
+            Vector2 offset = UnityEngine.Random.insideUnitCircle * _shakeMaxForce;
+            _shakeAnimX.AddKey(time, offset.x);
+            _shakeAnimY.AddKey(time, offset.y);
         }
-        num += _shakeMaxIntensity;
-        _shakeAnimX.AddKey(num, 0f);
-        _shakeAnimY.AddKey(num, 0f);
+        time += _shakeMaxIntensity;
+        _shakeAnimX.AddKey(time, 0f);
+        _shakeAnimY.AddKey(time, 0f);
         _shakeActive = true;
     }
 }
