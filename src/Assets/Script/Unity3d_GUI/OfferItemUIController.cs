@@ -72,7 +72,7 @@ public class OfferItemUIController : MonoBehaviour
 				return;
 		}
 
-		_itemTexture.mainTexture = (Texture)offerItem.Image;
+		_itemTexture.mainTexture = offerItem.Image;
 		_description.text = Localization.Localize(offerItem.Description);
 		
 		if(_storeItem.IsIap)

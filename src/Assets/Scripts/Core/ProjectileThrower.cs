@@ -25,10 +25,10 @@ public class ProjectileThrower : MonoBehaviour {
 		float timeDelta = Time.time - _lastThrowTime;
 		if (timeDelta > _throwInterval) {
 			_lastThrowTime = Time.time;
-			GameObject gameObject = SceneGameObjectPool.Manager.Instantiate(_projectileController.gameObject, 
+			GameObject projectileObject = SceneGameObjectPool.Manager.Instantiate(_projectileController.gameObject, 
 				_origin.position + _origin.forward * 3, //add a small forward offset
 				_origin.rotation) as GameObject;
-			ProjectileController projectile = gameObject.GetComponent<ProjectileController>();
+			ProjectileController projectile = projectileObject.GetComponent<ProjectileController>();
 			projectile.Setup(_origin.position, _maxDistance, initialSpeed);
 
 			if (Singleton<SoundManager>.Instance != null) {

@@ -1240,7 +1240,7 @@ public class RunnerController : Singleton<RunnerController>
         var spanFromLastTime = System.DateTime.Now - RunnerApp.Instance.LastAdDisplayedTime;
 
         var extraSecondsGap = 30d;
-        var enoughTimeFasSinceLastAd = spanFromLastTime.TotalSeconds > _adsMinimumInterval + extraSecondsGap;
+        var enoughTimePassedSinceLastAd = spanFromLastTime.TotalSeconds > _adsMinimumInterval + extraSecondsGap;
 
         var limitPerSession = RunnerApp.Instance.DisplayedAdsThisSession < _adsPerSession;
 
@@ -1257,7 +1257,7 @@ public class RunnerController : Singleton<RunnerController>
             allowedInFirstRun = false;
         }
 
-        return allowedOnSessionFirstVideo && enoughTimeFasSinceLastAd && allowedInFirstRun && limitPerSession;
+        return allowedOnSessionFirstVideo && enoughTimePassedSinceLastAd && allowedInFirstRun && limitPerSession;
     }
 
     void CheckFacebookLoggedIn()
@@ -1609,9 +1609,9 @@ public class RunnerController : Singleton<RunnerController>
         _movementController.DisableInput(pause);
 
         GameObject[] animatedObjects = GameObject.FindGameObjectsWithTag("Animated");
-        foreach (GameObject temp in animatedObjects)
+        foreach (GameObject animatedObject in animatedObjects)
         {
-            Animation[] animations = temp.GetComponentsInChildren<Animation>();
+            Animation[] animations = animatedObject.GetComponentsInChildren<Animation>();
             foreach (Animation anim in animations)
             {
                 if (animations != null)
@@ -1620,7 +1620,7 @@ public class RunnerController : Singleton<RunnerController>
                 }
             }
 
-            Animator[] animators = temp.GetComponentsInChildren<Animator>();
+            Animator[] animators = animatedObject.GetComponentsInChildren<Animator>();
             foreach (Animator anim in animators)
             {
                 if (anim != null)
@@ -1629,7 +1629,7 @@ public class RunnerController : Singleton<RunnerController>
                 }
             }
 
-            Rigidbody[] rigidbodies = temp.GetComponentsInChildren<Rigidbody>();
+            Rigidbody[] rigidbodies = animatedObject.GetComponentsInChildren<Rigidbody>();
             foreach (Rigidbody rigidbody in rigidbodies)
             {
                 if (rigidbody != null)
